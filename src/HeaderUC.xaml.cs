@@ -197,9 +197,8 @@ namespace IxtaVel
             // This flag is set before the confirmation appears. HandleLogoutReq clears it if the
             // user cancels.
             WorkItemManager.IsUserLoggingOut = true;
-            // The callback compares the result with Yes even though the buttons are OK/Cancel, so
-            // the outcome depends on how this message box maps OK.
-            MELBERENMessageBox.Show(ConfigManager.dMsgMaster["NNSL94"], ConfigManager.dMsgMaster["NNSL95"], C1MessageBoxButton.OKCancel, HandleLogoutReq);
+            // Yes/No, since the callback goes on with the logout only for Yes.
+            MELBERENMessageBox.Show(ConfigManager.dMsgMaster["NNSL94"], ConfigManager.dMsgMaster["NNSL95"], C1MessageBoxButton.YesNo, HandleLogoutReq);
         }
 
         /// <summary>
@@ -462,14 +461,9 @@ namespace IxtaVel
                 SavedWorkSpaceObject savedWorkspace = savedWSList.FirstOrDefault(a => a.FileName == objSaveWorkSpace.WorkSpaceName);
                 if (savedWorkspace != null)
                 {
-                    MELBERENMessageBox.Show("Workspace with this name already exists, Do you want to replace it?", "File Already exists", C1MessageBoxButton.YesNo, MessageResult);
-                    // isOK is read straight after Show returns. It holds whatever MessageResult
-                    // last stored, so the replace decision depends on whether this message box
-                    // calls back before returning.
-                    if (isOK)
-                        WSManager.SaveWorkSpace(objSaveWorkSpace.WorkSpaceName, false, false);
-                    else
-                        return;
+                    // The workspace is replaced only once the user answers Yes.
+                    MELBERENMessageBox.Show("Workspace with this name already exists, Do you want to replace it?", "File Already exists", C1MessageBoxButton.YesNo,
+                        new Action<MessageBoxResult>(result => { MessageResult(result); if (isOK) WSManager.SaveWorkSpace(objSaveWorkSpace.WorkSpaceName, false, false); }));
                 }
                 else
                     WSManager.SaveWorkSpace(objSaveWorkSpace.WorkSpaceName, false, false);
@@ -482,8 +476,8 @@ namespace IxtaVel
         public bool isOK { get; set; }
         void MessageResult(MessageBoxResult result)
         {
-            // The prompt is shown with Yes/No buttons, yet only OK sets this true.
-            if (result == MessageBoxResult.OK)
+            // The prompt is shown with Yes/No buttons; Yes sets this true.
+            if (result == MessageBoxResult.Yes)
                 isOK = true;
             else
                 isOK = false;

@@ -64,13 +64,13 @@ namespace IxtaVel
                     if (objInfoLog.bfileExists == false)
                     {
                         objInfoLog.SaveFileInIsoStorage(xDocServer);
+                        objInfoLog.CheckFileExists();
                     }
 
                 }
 
                 // When the download failed, xDocServer is still null and ValidateFile receives
-                // null. On the first run after a seed, bfileExists is still false from the check
-                // above, so no checkboxes are built until the panel is opened again.
+                // null. After a seed the check is repeated, so the first open builds the checkboxes too.
                 if (objInfoLog.bfileExists == true)
                 {
                     doc2 = objInfoLog.ValidateFile(xDocServer);

@@ -56,12 +56,10 @@ namespace IxtaVel
             {
                 try
                 {
-                    // Walks the visual tree by position: child 0 of LayoutRoot must be the grid,
-                    // and within it child 1 the icon list and child 0 the menu list. Reordering
-                    // the XAML breaks this.
-                    Grid mainGrid = VisualTreeHelper.GetChild(IxtaVelMenuManager.MainPage.LayoutRoot, 0) as Grid;
-                    PathListBox objLst = VisualTreeHelper.GetChild(mainGrid, 1) as PathListBox;
-                    PathListBox objLstMenu = VisualTreeHelper.GetChild(mainGrid, 0) as PathListBox;
+                    // The navigator grid, its icon list and its menu list, by name.
+                    Grid mainGrid = IxtaVelMenuManager.MainPage.grdDocumentNavigator;
+                    PathListBox objLst = IxtaVelMenuManager.MainPage.pathListBox;
+                    PathListBox objLstMenu = IxtaVelMenuManager.MainPage.verticalPathListBox;
 
                     // Only builds the overlay when it is hidden, so a repeated hotkey while it is
                     // open does nothing.
