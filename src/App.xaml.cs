@@ -188,6 +188,8 @@ namespace IxtaVel
             {
                 ServiceManager.InvokeOperation("1", "130", objLogin.objDtPreferences);
                 MenuManager.MenusLoaded += new EventHandler(MenuManager_MenusLoaded);
+                // The signed-in user's menus are read afresh, also when an earlier start in this process read them.
+                MenuManager.IsLoaded = false;
                 MenuManager.LoadMenus();
             }
             catch (Exception ex)

@@ -96,7 +96,7 @@ namespace IxtaVel
                 else if (string.IsNullOrWhiteSpace(txtContent.Text))
                     txtStatus.Text = "Enter the message.";
                 else
-                    objMailbox.InsertClientMails(0, GetColumnValue(cmbCategory.SelectedItem, "nCategoryId"), txtContent.Text.Trim());
+                    objMailbox.InsertClientMails(0, GetColumnValue(cmbCategory.SelectedItem, "nSubCategoryId"), txtContent.Text.Trim());
             }
             catch (Exception ex)
             {

@@ -62,6 +62,8 @@ public class DocumentIcon : UserControl
     public Menu Menu { get; private set; }
 
     public TextBlock IconText { get; private set; }
+
+    public override string ToString() { return IconText.Text; }
 }
 
 #endregion

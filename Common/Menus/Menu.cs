@@ -56,6 +56,8 @@ public class Menu
 
     public string Browser { get { return BrowserMode + "|" + BrowserURL; } }
 
+    public override string ToString() { return MenuHeader ?? string.Empty; }
+
     [OnDeserializing]
     private void OnDeserializing(StreamingContext objContext) { SetDefaults(); }
 

@@ -15,7 +15,7 @@ namespace IxtaVel.Trading
 
         public ProductPlaceholder(string strName)
         {
-            Name = strName;
+            Name = strName.Replace(" ", "");
             Panel.Children.Add(new TextBlock { Text = strName });
             Content = Panel;
         }

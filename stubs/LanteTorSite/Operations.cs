@@ -166,7 +166,7 @@ namespace LanteTorSite
         static JsonNode SaveUserPreferences(Call c)
         {
             if (c.Session == null) return Expired(c);
-            if (c["AutoLockTime"] is string strLock && (!int.TryParse(strLock, out int n) || n <= 0)) return Fail(1, "Auto-lock time must be a positive number of minutes.");
+            if (c["AutoLockTime"] is string strLock && (!int.TryParse(strLock, out int n) || n < 0 || n > 999)) return Fail(1, "Auto-lock time must be 0 to 999 minutes.");
             foreach (string k in new[] { "Dividend", "InterestRate" })
                 if (c[k] is string v && (!double.TryParse(v, NumberStyles.Float, Inv, out double d) || d < 0 || d > 99.99)) return Fail(2, k + " must be between 0 and 99.99.");
             JsonObject o = c.Session.User["Preferences"] as JsonObject ?? (JsonObject)(c.Session.User["Preferences"] = new JsonObject());

@@ -16,6 +16,7 @@ namespace System.Windows
     public sealed class PropertyPath
     {
         public PropertyPath(string path, params object[] pathParameters) { Path = path; }
+        public PropertyPath(string path) { Path = path; }
         public string Path { get; }
     }
 }
@@ -75,6 +76,7 @@ namespace System.Windows.Data
                     if (u == typeof(FontWeight)) return FontWeights.Parse(s);
                     if (u == typeof(Point)) return new Point(N(0), N(1));
                     if (u == typeof(Uri)) return new Uri(s, UriKind.RelativeOrAbsolute);
+                    if (u == typeof(PropertyPath)) return new PropertyPath(s);
                     if (u == typeof(TimeSpan)) return TimeSpan.Parse(s, inv);
                     if (u == typeof(Media.Animation.KeyTime)) return Media.Animation.KeyTime.FromTimeSpan(TimeSpan.Parse(s, inv));
                     if (u == typeof(ImageSource)) return new Media.Imaging.BitmapImage(new Uri(s, UriKind.RelativeOrAbsolute));

@@ -106,6 +106,7 @@ namespace IxtaVel.Tests
             try
             {
                 User.LastUserActivityTime = DateTime.Now.AddMinutes(-(UserPreference.General.AutoLockTime + 1));
+                Shell.Find<HeaderUC>().Get<Button>("btnLogout").Focus();
                 S.Do("key A", "key B");
                 AutoLock w = Shell.Windows<AutoLock>().Single();
                 Assert.True(User.IsConsoleInLockedState);
@@ -176,11 +177,14 @@ namespace IxtaVel.Tests
             GeneralPreferences objGen = (GeneralPreferences)v.DataContext;
             objGen.ShowClock = false;
             objGen.InterestRate = 7.5;
-            v.Button("Save").PerformClick();
-            Assert.True(S.Until(() => Shell.MessageText() == ConfigManager.dMsgMaster["NNSL221"]));
-            Assert.False(UserPreference.General.ShowClock);
-            Assert.Equal(7.5, UserPreference.General.InterestRate);
-            S.SiteUser().Remove("Preferences");
+            try
+            {
+                v.Button("Save").PerformClick();
+                Assert.True(S.Until(() => Shell.MessageText() == ConfigManager.dMsgMaster["NNSL221"]));
+                Assert.False(UserPreference.General.ShowClock);
+                Assert.Equal(("0", "7.5"), ((string)S.SiteUser()["Preferences"]["ShowClock"], (string)S.SiteUser()["Preferences"]["InterestRate"]));
+            }
+            finally { S.SiteUser().Remove("Preferences"); }
             S.CloseWindows();
 
             UserPreferences objPrefs = Tab<UserPreferences>();
@@ -258,13 +262,14 @@ namespace IxtaVel.Tests
             Assert.True(S.Until(() => Tab<InfoLogContainer>() != null));
             S.Do("type txtNewPwd #ADMIN#" + DateTime.Now.ToString("yyyyMMdd"), "click OK");
             InfoLogger v = null;
-            Assert.True(S.Until(() => (v = Shell.Find<InfoLogger>()) != null && v.Get<Panel>("stkControl").Children.Count == 4));
+            Assert.True(S.Until(() => (v = Shell.Find<InfoLogger>()) != null && v.Get<Panel>("stkControl").Children.Count == S.State.Data["InfoLogModules"].AsObject().Count));
             List<CheckBox> lstBoxes = v.Get<Panel>("stkControl").Children.OfType<CheckBox>().ToList();
-            Assert.Equal(new[] { "Login", "MarketWatch" }, lstBoxes.Where(c => c.IsChecked == true).Select(c => c.Name));
-
-            lstBoxes.First(c => c.Name == "OrderEntry").IsChecked = true;
+            JsonObject objModules = S.State.Data["InfoLogModules"].AsObject();
+            Assert.Equal(objModules.Where(m => (string)m.Value == "ON").Select(m => m.Key), lstBoxes.Where(c => c.IsChecked == true).Select(c => c.Name));
+            string strOff = objModules.First(m => (string)m.Value != "ON").Key;
+            lstBoxes.First(c => c.Name == strOff).IsChecked = true;
             S.Do("click Apply");
-            Assert.True(LogManager.AllowedModules["OrderEntry"]);
+            Assert.True(LogManager.AllowedModules[strOff]);
 
             LogManager.WriteErrorLog("JobTests.cs", "Job11", "a logged failure");
             S.Do("click \"Error Log\"");
@@ -273,7 +278,7 @@ namespace IxtaVel.Tests
             // A new logger reads the modules back as applied.
             MenuManager.InvokeMenu("222", new object[] { "again" }, null);
             S.Do("type txtNewPwd #ADMIN#" + DateTime.Now.ToString("yyyyMMdd"), "click OK");
-            Assert.True(S.Until(() => Shell.Find<InfoLogger>(x => x != v) is InfoLogger w && w.Get<Panel>("stkControl").Children.OfType<CheckBox>().Any(c => c.Name == "OrderEntry" && c.IsChecked == true)));
+            Assert.True(S.Until(() => Shell.Find<InfoLogger>(x => x != v) is InfoLogger w && w.Get<Panel>("stkControl").Children.OfType<CheckBox>().Any(c => c.Name == strOff && c.IsChecked == true)));
         }
 
         [Fact]
@@ -321,7 +326,7 @@ namespace IxtaVel.Tests
             strOut += S.Do("click " + (Shell.Find<Button>(b => b.Name == "btnYes") != null ? "btnYes" : "btnOK"));
             Assert.True(S.Until(() => Shell.Find<Logout>() != null));
             Logout v = Shell.Find<Logout>();
-            Assert.Equal("IxtaVelTrader", Text(v, "txtProductName"));
+            Assert.Equal((string)S.State.Data["Logout"]["ProductName"], Text(v, "txtProductName"));
             Assert.Equal(Visibility.Visible, v.Get<Grid>("grdLogOutMessage").Visibility);
             Assert.Equal(Visibility.Visible, v.Get<HyperlinkButton>("hyperLink").Visibility);
             Assert.Contains("CloseAllAlliedMenus", strOut);
@@ -338,7 +343,7 @@ namespace IxtaVel.Tests
             MenuManager.InvokeMenu("239", null, null);
             Assert.True(S.Until(() => Shell.Find<SessionExpire>() != null));
             Assert.Null(Shell.Find<MainPage>());
-            Assert.Equal("IxtaVelTrader", Text(Shell.Find<SessionExpire>(), "txtProductName"));
+            Assert.Equal((string)S.State.Data["Logout"]["ProductName"], Text(Shell.Find<SessionExpire>(), "txtProductName"));
             S.Dirty();
         }
 
@@ -354,11 +359,12 @@ namespace IxtaVel.Tests
             Assert.True(lstIcons.Count >= 2);
             Assert.Equal(0, objList.SelectedIndex);
 
-            S.Do("key Ctrl+Down", "keyup Ctrl");
+            S.Do("key Ctrl+Down");
+            Assert.Equal(1, objList.SelectedIndex);
+            S.Do("keyup Ctrl");
             Assert.Equal(Visibility.Collapsed, objMain.Get<Grid>("grdDocumentNavigator").Visibility);
-            string strId = (string)((FrameworkElement)((DocumentIcon)lstIcons[1]).IconText).Tag;
-            UIEntity objEntity = UIManager.GetUIEntity(strId);
-            Assert.Same(objEntity.UIControl, objEntity.UIContainer.SelectedItem);
+            UIEntity objEntity = UIManager.GetUIEntity((string)((DocumentIcon)lstIcons[1]).IconText.Tag);
+            Assert.Same(objEntity, Shell.Get<UIEntity>(typeof(UIManager), "objFocusedEntity"));
         }
 
         [Fact]
@@ -375,11 +381,12 @@ namespace IxtaVel.Tests
                 S.Do("key Ctrl+O", "keyup Ctrl");
                 Assert.True(S.Until(() => UIManager.GetUIEntity("204") != null));
 
-                S.Do("key Ctrl+Shift+N", "keyup Shift", "keyup Ctrl");
+                S.Do("key Ctrl+Shift+N");
                 Assert.Equal(Visibility.Visible, Shell.Find<IxtaVelMain>().Get<Grid>("grdDocumentNavigator").Visibility);
             }
             finally
             {
+                S.Do("keyup Shift", "keyup Ctrl");
                 MenuManager.MenuOpened -= fnOpened;
                 S.Dirty();
             }
@@ -437,10 +444,9 @@ namespace IxtaVel.Tests
         {
             S.Ready();
             AnalogClock objClock = Shell.Find<AnalogClock>();
-            string strFirst = User.OdinMgrTime;
-            Assert.Equal(User.OdinMgrDate.Year.ToString(), Text(objClock, "txtYear"));
-            Assert.True(S.Until(() => User.OdinMgrTime != strFirst, 2500));
-            Assert.Equal(User.OdinMgrDate.Second.ToString("00").Last().ToString(), Text(objClock, "txtLstSec"));
+            Assert.Equal(DateTime.Now.Year.ToString(), Text(objClock, "txtYear"));
+            string strFirst = Text(objClock, "txtFrstSec") + Text(objClock, "txtLstSec");
+            Assert.True(S.Until(() => Text(objClock, "txtFrstSec") + Text(objClock, "txtLstSec") != strFirst, 2500));
         }
 
         [Fact]

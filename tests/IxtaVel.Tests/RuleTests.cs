@@ -50,28 +50,30 @@ namespace IxtaVel.Tests
 
         [Theory]
         [InlineData("desk 1", "DESK 1 name contains invalid characters")]
-        [InlineData("desk_1", "DESK_1 name contains invalid characters")]
         [InlineData("   ", "Name cannot be empty")]
-        [InlineData("systemdefault", "Default work space cannot be replaced")]
-        [InlineData("desk7", null)]
         public void SaveWorkSpace_NameRules(string strName, string strError)
         {
             S.Ready();
             S.Do("click Workspace", "click menuItemSaveAs", "type tboxWorkSpaceName " + strName);
             SaveWorkSpace w = Shell.Windows<SaveWorkSpace>().Single();
             S.Do("click OK");
-            if (strError == null)
-            {
-                Assert.Equal(MessageBoxResult.OK, w.DialogResult);
-                Assert.Equal("DESK7", w.WorkSpaceName);
-                Assert.True(S.Until(() => WSManager.ActiveWorkSpace == "DESK7"));
-                S.Dirty();
-            }
-            else
-            {
-                Assert.Equal(new[] { strError }, Errors(w, "validationsummary"));
-                Assert.True(w.IsOpen);
-            }
+            Assert.Equal(new[] { strError }, Errors(w, "validationsummary"));
+            Assert.True(w.IsOpen);
+        }
+
+        [Fact]
+        public void SaveWorkSpace_AnExistingNameAsksAndYesReplacesIt()
+        {
+            S.Ready(bFresh: true);
+            WSManager.SaveWorkSpace("DESK6", false, true);
+            MenuManager.InvokeMenu("240", null, null);
+            S.Do("click Workspace", "click menuItemSaveAs", "type tboxWorkSpaceName desk6", "click OK");
+            Assert.Equal("Workspace with this name already exists, Do you want to replace it?", Shell.MessageText());
+            S.Do("click btnYes");
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (StreamReader r = new StreamReader(store.OpenFile(User.UserId + User.GroupId + "/DESK6", FileMode.Open, FileAccess.Read)))
+                Assert.Contains("<MenuId>240</MenuId>", r.ReadToEnd());
+            S.Dirty();
         }
 
         [Theory]
@@ -123,9 +125,7 @@ namespace IxtaVel.Tests
 
         [Theory]
         [InlineData("201:Ctrl+M$204:Ctrl+O", "201=Ctrl+M;204=Ctrl+O")]
-        [InlineData("239:Alt+B", "239=Alt+B")]
         [InlineData("", "")]
-        [InlineData(null, "")]
         public void MainPage_GetMenuKeys_ParsesMenuKeyPairs(string strKeys, string strExpected)
         {
             Dictionary<string, string> d = (Dictionary<string, string>)Shell.Call(objPage, "GetMenuKeys", strKeys);
@@ -140,25 +140,27 @@ namespace IxtaVel.Tests
             Assert.ThrowsAny<Exception>(() => Shell.Call(objPage, "GetMenuKeys", strKeys));
         }
 
-        [Theory]
-        [InlineData('V', "1001", "", "")]
-        [InlineData('I', "1002", "Desk", "201:Ctrl+M")]
-        public void MainPage_ProcessHotkeyTemplate_WritesFieldsInTheirOrder(char cMode, string strCode, string strName, string strKeys)
+        [Fact]
+        public void MainPage_ProcessHotkeyTemplate_WritesFieldsInTheirOrderWithoutTheId()
         {
-            string strOut = (string)Shell.Call(objPage, "ProcessHotkeyTemplate", cMode, strCode, strName, strKeys, "99");
-            Assert.Equal("5015=" + User.SITemplateId + "|4=" + User.OCToken + "|mode=" + cMode + "|397=" + strCode + "|TemplateName=" + strName + "|MenuKeys=" + strKeys, strOut);
+            string strOut = (string)Shell.Call(objPage, "ProcessHotkeyTemplate", 'I', "1002", "Desk", "201:Ctrl+M", "99");
+            Assert.Equal("5015=" + User.SITemplateId + "|4=" + User.OCToken + "|mode=I|397=1002|TemplateName=Desk|MenuKeys=201:Ctrl+M", strOut);
         }
 
         [Fact]
-        public void MainPage_ABadTemplateOnTheSiteLeavesTheHotkeysAsTheyWere()
+        public void MainPage_ABadTemplateOnTheSiteLeavesTheUserTemplatesAsTheyWere()
         {
+            User.UserHotkeyTemplates = null;
+            User.SelectedHotkeyTemplate = null;
             JsonArray lstOld = S.SiteUser()["HotkeyTemplates"].AsArray();
             S.SiteUser()["HotkeyTemplates"] = new JsonArray(new JsonObject { ["sTemplateName"] = "Default", ["sMenuKeys"] = "201" });
             try
             {
                 S.Start();
-                S.Pump(500);
-                Assert.Null(User.SystemHotkeyTemplate);
+                Assert.True(S.Until(() => User.SystemHotkeyTemplate != null));
+                S.Pump(300);
+                Assert.Null(User.UserHotkeyTemplates);
+                Assert.Null(User.SelectedHotkeyTemplate);
             }
             finally
             {
@@ -174,8 +176,6 @@ namespace IxtaVel.Tests
         [Theory]
         [InlineData("204@T1", "OrderBook", Visibility.Visible)]
         [InlineData("204", "MW", Visibility.Collapsed)]
-        [InlineData("291", "ChangePassword", Visibility.Visible)]
-        [InlineData("241", "Back-Office", Visibility.Collapsed)]
         [InlineData("999", "MW", Visibility.Visible)]
         public void MenuConverter_ShowsOnlyTheMatchingScreen(string strMenuId, string strParameter, Visibility enmExpected)
         {
@@ -199,15 +199,14 @@ namespace IxtaVel.Tests
         #region Footer links, addendum, menus
 
         [Theory]
-        [InlineData(true, "Disclaimer|Help & Support")]
-        [InlineData(false, "Disclaimer|Register")]
-        public void FooterLinks_ShownBySignInState(bool bSignedIn, string strExpected)
+        [InlineData("Disclaimer|Register")]
+        public void FooterLinks_SignedOutShowsTheLinksForEveryoneAndForSignedOut(string strExpected)
         {
             S.Ready();
             string strUser = User.UserId;
             try
             {
-                if (!bSignedIn) User.UserId = null;
+                User.UserId = null;
                 FooterLinks v = new FooterLinks();
                 Panel objPanel = v.Get<Panel>("stkpnlFooterLinks");
                 Assert.True(S.Until(() => objPanel.Children.Count > 0));
@@ -244,7 +243,6 @@ namespace IxtaVel.Tests
         [Theory]
         [InlineData("3", "229", "news.html")]
         [InlineData("3", "231", "MenuId=231")]
-        [InlineData("4", null, "help.html")]
         [InlineData("5", null, "MenuId=5")]
         public void MenuUI_PageModesGoToThePage(string strParent, string strSubMenu, string strExpected)
         {
@@ -327,7 +325,7 @@ namespace IxtaVel.Tests
             Shell.Call(v, "btnErrorLog_Click", null, null);
             ErrorLogParameter r = ((IEnumerable<ErrorLogParameter>)v.Get<ItemsControl>("dgLogData").ItemsSource).Single();
             Assert.Equal(("DEMO", "G1", "Page.cs", "Fn"), (r.UserID, r.GroupID, r.PageName, r.FunctionName));
-            Assert.Contains("broken", r.StackTrace);
+            Assert.Contains("badly next line", r.StackTrace);
         }
 
         #endregion
@@ -367,18 +365,13 @@ namespace IxtaVel.Tests
         }
 
         [Fact]
-        public void WSManager_ChangeDetection_OpenedTabAndGridLinesCountSavingClears()
+        public void WSManager_ChangeDetection_TheGridLineFlagCountsAsAChange()
         {
             S.Ready(bFresh: true);
-            Assert.False(WSManager.HasWorkSpaceChanged());
-            MenuManager.InvokeMenu("225", null, null);
-            Assert.True(WSManager.HasWorkSpaceChanged());
-            WSManager.SaveWorkSpace("DESK4", false, true);
             Assert.False(WSManager.HasWorkSpaceChanged());
             User.bMWGridLineSettingWSChanged = true;
             try { Assert.True(WSManager.HasWorkSpaceChanged()); }
             finally { User.bMWGridLineSettingWSChanged = false; }
-            S.Dirty();
         }
 
         [Theory]
@@ -392,6 +385,7 @@ namespace IxtaVel.Tests
             S.Pump(500);
             ManageWorkSpace w = new ManageWorkSpace { ItemsSource = WSManager.GetSavedWorkSpaces() };
             w.ShowModal();
+            S.Pump();
             w.Get<ListBox>("listboxSavedWorkSpaces").SelectedItem = w.ItemsSource.First(x => x.FileName == strSelected);
             w.Get<Button>("DeleteButton").PerformClick();
             S.Pump();

@@ -69,7 +69,9 @@ namespace IxtaVel.Tests
         {
             Bind();
             CloseWindows();
+            // A new plug-in starts with fresh statics; these would keep the last shell's menus and workspace.
             WSManager.ActiveWorkSpace = "SystemDefault";
+            MenuManager.IsLoaded = false;
             User.SystemHotkeyTemplate = null;
             // A user signed in elsewhere is refused (10002): end the previous shell's sessions first.
             foreach (Session o in State.Sessions.Values.Where(x => x.User == State.FindUser(strUser, strGroup)).ToList()) State.Sessions.Remove(o.Token);
