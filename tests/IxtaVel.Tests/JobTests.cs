@@ -382,7 +382,7 @@ namespace IxtaVel.Tests
                 Assert.True(S.Until(() => UIManager.GetUIEntity("204") != null));
 
                 S.Do("key Ctrl+Shift+N");
-                Assert.Equal(Visibility.Visible, Shell.Find<IxtaVelMain>().Get<Grid>("grdDocumentNavigator").Visibility);
+                Assert.True(S.Until(() => Shell.Find<IxtaVelMain>().Get<Grid>("grdDocumentNavigator").Visibility == Visibility.Visible));
             }
             finally
             {
