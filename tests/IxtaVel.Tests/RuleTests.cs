@@ -382,7 +382,7 @@ namespace IxtaVel.Tests
             S.Ready(bFresh: true);
             WSManager.SaveWorkSpace("DESK5", false, true);
             WSManager.LoadWorkSpace("SystemDefault");
-            S.Pump(500);
+            Assert.True(S.Until(() => WSManager.ActiveWorkSpace == "SystemDefault"));
             ManageWorkSpace w = new ManageWorkSpace { ItemsSource = WSManager.GetSavedWorkSpaces() };
             w.ShowModal();
             S.Pump();
