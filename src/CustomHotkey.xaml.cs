@@ -223,14 +223,16 @@ namespace IxtaVel
                 else
                     oldObjTemplate.Save();
                 // Removing first keeps a single handler attached however many saves are made. It
-                // is attached after Save is called, so a completion raised inside Save is not seen
-                // here.
+                // is attached after Save is called; the completion comes later, with the site's reply.
                 objTemplate.HotkeyTemplateSaved -= new HotkeyTemplate.HotkeyTemplateSaveComplete(objTemplate_HotkeyTemplateSaved);
                 objTemplate.HotkeyTemplateSaved += new HotkeyTemplate.HotkeyTemplateSaveComplete(objTemplate_HotkeyTemplateSaved);
                 // Cleared when the user says Yes, before the save result arrives; a failed save
                 // does not set it again.
                 isModified = false;
             }
+            else
+                // A No drops the copy too, so the next save uses the live template.
+                oldObjTemplate = null;
         }
 
         void objTemplate_HotkeyTemplateSaved(bool bSuccess)

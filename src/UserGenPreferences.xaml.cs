@@ -72,7 +72,7 @@ namespace IxtaVel
         {
             if (bIsSuccess)
             {
-                UserPreference.General = objGen;
+                UserPreference.General = new GeneralPreferences(objGen);
                 FTSLMessageBox.Show(ConfigManager.dMsgMaster["NNSL221"], ConfigManager.dMsgMaster["NNSL243"], HandleClose);
             }
             else

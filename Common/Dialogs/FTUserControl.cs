@@ -38,7 +38,7 @@ public class FTUserControl : UserControl
 /// <summary>Searches of the visual tree.</summary>
 public static class VisualTreeExtensions
 {
-    /// <summary>The first descendant of type T, breadth first; null when none.</summary>
+    /// <summary>The first descendant whose type is exactly T (a CheckBox is not taken for a ToggleButton), breadth first; null when none.</summary>
     public static T GetChild<T>(this DependencyObject objParent) where T : DependencyObject
     {
         Queue<DependencyObject> objQueue = new Queue<DependencyObject>();
@@ -49,7 +49,7 @@ public static class VisualTreeExtensions
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(objCurrent); i++)
             {
                 DependencyObject objChild = VisualTreeHelper.GetChild(objCurrent, i);
-                if (objChild is T) return (T)objChild;
+                if (objChild != null && objChild.GetType() == typeof(T)) return (T)objChild;
                 objQueue.Enqueue(objChild);
             }
         }

@@ -211,11 +211,10 @@ public class HotkeyTemplate : BaseViewModel
         return string.Join("$", (dTemplate ?? new Dictionary<string, string>()).Select(a => a.Key + ":" + a.Value));
     }
 
-    /// <summary>Saves the selected template (mode 'I'); <see cref="HotkeyTemplateSaved"/> reports.</summary>
+    /// <summary>Saves the selected template (mode 'I'); <see cref="HotkeyTemplateSaved"/> reports the site's reply (it refuses a missing name).</summary>
     public void Save()
     {
-        if (objTemplate.Key == null) RaiseSaved(false);
-        else Send('I', objTemplate.Key, new EventHandler<HotkeyTemplateCompletedEventArgs>(objClient_SaveCompleted));
+        Send('I', objTemplate.Key, new EventHandler<HotkeyTemplateCompletedEventArgs>(objClient_SaveCompleted));
     }
 
     private void Send(char chMode, string strName, EventHandler<HotkeyTemplateCompletedEventArgs> objHandler)

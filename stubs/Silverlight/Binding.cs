@@ -234,6 +234,8 @@ namespace System.Windows.Data
             Type t = leafProp?.PropertyType ?? leafDp.PropertyType;
             if (b.Converter != null) v = b.Converter.ConvertBack(v, t, b.ConverterParameter, CultureInfo.CurrentCulture);
             if (v != null && !t.IsInstanceOfType(v)) v = Binding.ConvertTo(v, t);
+            // As in Silverlight, a value that does not convert leaves the source as it was.
+            if (v != null && !t.IsInstanceOfType(v)) return;
             Setting = true;
             try { if (leafDp != null && leafProp == null) ((DependencyObject)leaf).SetValue(leafDp, v); else leafProp.SetValue(leaf, v); }
             catch (TargetInvocationException) { }

@@ -149,12 +149,16 @@ namespace System.Windows.Controls
             Select(i);
         }
 
-        // Makes item index (-1: none) the selection and raises SelectionChanged when the item changed.
+        // Makes item index (-1: none) the selection and raises SelectionChanged when the item changed; as in Silverlight,
+        // TwoWay bindings of SelectedIndex/SelectedItem write the new selection back to their sources after the events.
         void Select(int index)
         {
             if (selecting) return;
             if (index >= Items.Count) index = -1;
             object item = index >= 0 ? Items[index] : null, old = current;
+            var held = new List<BindingExpression>();
+            if (index != SelectedIndex) Hold(SelectedIndexProperty, held);
+            if (!Equals(item, SelectedItem)) Hold(SelectedItemProperty, held);
             selecting = true;
             try
             {
@@ -163,8 +167,15 @@ namespace System.Windows.Controls
                 SetValueCore(SelectedItemProperty, item);
                 for (int i = 0; i < containers.Count; i++) if (containers[i] is ListBoxItem li) li.SetSelected(i == index);
             }
-            finally { selecting = false; }
+            finally { selecting = false; foreach (var be in held) be.Setting = false; }
             if (!Equals(old, item)) OnSelectionChanged(new SelectionChangedEventArgs(old == null ? new object[0] : new[] { old }, item == null ? new object[0] : new[] { item }) { OriginalSource = this });
+            foreach (var be in held) be.TargetChanged();
+        }
+
+        // Keeps the property's binding (unless it is the one setting the value) from writing back until the events are raised.
+        void Hold(DependencyProperty dp, List<BindingExpression> held)
+        {
+            if (bindings != null && bindings.TryGetValue(dp, out var be) && !be.Setting) { be.Setting = true; held.Add(be); }
         }
 
         protected virtual void OnSelectionChanged(SelectionChangedEventArgs e) => SelectionChanged?.Invoke(this, e);

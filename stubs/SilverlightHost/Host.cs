@@ -142,11 +142,12 @@ public class Host
         Dispatcher.Pump(iPumpMs);
     });
 
-    // The nearest button, list item or element with PerformClick (menu item) at or above the target.
+    // The nearest button, list item or element with PerformClick (menu item) at or above the target; a text or password box takes the focus.
     private static void Click(Node objNode)
     {
         for (Node n = objNode; n != null; n = n.Parent)
-            if (n.Element is ButtonBase || n.Element is ListBoxItem) { HostInput.Click(n.Element); return; }
+            if (n.Element is TextBox || n.Element is PasswordBox) { ((Control)n.Element).Focus(); return; }
+            else if (n.Element is ButtonBase || n.Element is ListBoxItem) { HostInput.Click(n.Element); return; }
             else if (n.Element.GetType().GetMethod("PerformClick", Type.EmptyTypes) != null) { Invoke(n, "PerformClick"); return; }
         HostInput.Click(objNode.Element);
     }

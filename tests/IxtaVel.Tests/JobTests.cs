@@ -427,16 +427,19 @@ namespace IxtaVel.Tests
         }
 
         [Fact]
-        public void Job19_StockTicker_FirstCallAddsItBelowSecondRemovesIt()
+        public void Job19_StockTicker_FooterToggleAddsItBelowTheMenuRemovesItAndUnchecksTheToggle()
         {
             S.Ready();
             Grid objRoot = Shell.Find<IxtaVelMain>().Get<Grid>("LayoutRoot");
             Func<UIElement> fnTicker = () => objRoot.Children.FirstOrDefault(c => c.GetType().FullName == "IxtaVel.Trading.StockTickerControl");
-            MenuManager.InvokeMenu("Stock Ticker", null, null);
+            ToggleButton objToggle = Shell.Find<ToggleButton>(t => t.Name == "tglStockTicker");
+            S.Do("click tglStockTicker");
             Assert.NotNull(fnTicker());
+            Assert.True(objToggle.IsChecked == true);
             Assert.Equal(3, Grid.GetRow((FrameworkElement)fnTicker()));
             MenuManager.InvokeMenu("Stock Ticker", null, null);
             Assert.Null(fnTicker());
+            Assert.False(objToggle.IsChecked == true);
         }
 
         [Fact]

@@ -171,6 +171,39 @@ namespace IxtaVel.Tests
 
         #endregion
 
+        #region Custom hotkeys
+
+        [Fact]
+        public void CustomHotkey_ClickingAnotherTemplateAndYesSavesTheTemplateLeft()
+        {
+            S.Ready();
+            JsonArray lstOld = S.SiteUser()["HotkeyTemplates"].AsArray();
+            try
+            {
+                MenuManager.InvokeMenu("255", null, null);
+                CustomHotkey v = null;
+                Assert.True(S.Until(() => (v = UIManager.UIEntityList.Select(a => a.UIControl.Content).OfType<CustomHotkey>().FirstOrDefault()) != null && v.DataContext is HotkeyTemplate));
+                S.Do("type cmbTemplates SWING2", "click Template", "click btnNo");
+                HotkeyTemplate t = (HotkeyTemplate)v.DataContext;
+                Assert.Equal("SWING2", t.SelectedTemplate.Key);
+                t.SelectedParentMenu = t.ParentMenuList.First(m => m.MenuId == "2");
+                t.SelectedChildMenu = t.ChildMenuList.First(m => m.MenuId == "239");
+                t.SelectedKey = "L";
+                t.SelectedModifiers = new List<string> { "Alt" };
+                S.Do("click btnAdd", "click btnYes", "click Default", "click btnYes");
+                Assert.True(S.Until(() => Shell.MessageText() == ConfigManager.dMsgMaster["NNSL294"]));
+                JsonNode objSaved = S.SiteUser()["HotkeyTemplates"].AsArray().FirstOrDefault(x => (string)x["sTemplateName"] == "SWING2");
+                Assert.Contains("239:Alt+L", (string)objSaved?["sMenuKeys"] ?? "");
+            }
+            finally
+            {
+                S.SiteUser()["HotkeyTemplates"] = JsonNode.Parse(lstOld.ToJsonString());
+                S.Dirty();
+            }
+        }
+
+        #endregion
+
         #region Converters
 
         [Theory]
