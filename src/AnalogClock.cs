@@ -49,10 +49,9 @@ namespace IxtaVel
         private void SetClock()
         {
             dt = User.OdinMgrDate;
-            // Only the time-of-day difference is kept. If the server is at 23:59:50 and the local
-            // time is 00:00:10, the offset is -23:59:40, so ticks near midnight may show a shifted
-            // time and the date fields are never refreshed.
-            tsOffSet = dt.TimeOfDay - DateTime.Now.TimeOfDay;
+            // The whole date and time difference is kept, so a server a day ahead or behind the
+            // local clock keeps its own date on every tick. The date fields are set only here.
+            tsOffSet = dt - DateTime.Now;
 
             Update(dt);
             txtDay.Text = Convert.ToString(dt.Day);

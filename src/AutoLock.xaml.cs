@@ -43,11 +43,11 @@ namespace IxtaVel
         private System.Windows.Controls.ValidationSummaryItem obj;
         private void AuthenticateUserPassword(object sender, AuthenticateUserPasswordCompletedEventArgs e)
         {
-            // Both the response string "true" and ResponseStatus must be set. When ResponseString
-            // is anything else, nothing is shown to the user.
-            if (e.Result.ResponseString == "true")
+            // Both the response string "true" and ResponseStatus must be set. A failed call shows
+            // the failure message; any other ResponseString shows nothing.
+            if (e.Error != null || e.Result.ResponseString == "true")
             {
-                if (e.Result.ResponseStatus)
+                if (e.Error == null && e.Result.ResponseStatus)
                 {
                     if (RequestsUnsubscribed)
                     {
@@ -112,9 +112,10 @@ namespace IxtaVel
                         this.vsPswdErrors.Errors.Add(obj);
                         IsPasswardLengthDefered = true;
                     }
-                    // The lookaheads reject passwords made only of digits or only of letters. The
-                    // length range comes from the same config values as the checks above.
-                    Regex regexNumberAlphabet = new Regex("(?!^[0-9]*$)(?!^[a-zA-Z]*$)^([a-zA-Z0-9<>',._:;~!@#$%^&*(){}" +
+                    // The lookaheads reject passwords made only of digits or only of letters, and
+                    // any "|" or "=", which no password may hold (they would split the request).
+                    // The length range comes from the same config values as the checks above.
+                    Regex regexNumberAlphabet = new Regex("(?!^[0-9]*$)(?!^[a-zA-Z]*$)(?!.*[|=])^([a-zA-Z0-9<>',._:;~!@#$%^&*(){}" +
                        "+-=\"|`/\\\\\\]\\[]{" + ConfigManager.MIN_PASSWORD_LENGTH + "," + ConfigManager.PASSWORD_LENGTH + "})$");
                     // Pattern checks run only when the length checks passed, so each error is
                     // shown once.
@@ -153,7 +154,7 @@ namespace IxtaVel
         {
             StringBuilder strbWebInputParameters = new StringBuilder();
             // Pipe-separated "key=value" pairs with numeric keys. The typed password is added
-            // as-is, so a "|" in it changes how the string splits.
+            // as-is; ValidationCheck has refused any "|" or "=" in it.
             strbWebInputParameters.Append(67).Append("=").Append(User.UserId).Append("|");
             strbWebInputParameters.Append(396).Append("=").Append(User.GroupId).Append("|");
             strbWebInputParameters.Append(397).Append("=").Append(User.UserCode).Append("|");
@@ -170,8 +171,9 @@ namespace IxtaVel
             try
             {
                 // Resets the idle clock, so the console doesn't lock again straight away after it
-                // is unlocked.
+                // is unlocked. The timeout timer stops with the window.
                 User.LastUserActivityTime = DateTime.Now;
+                timerStopSocket.Stop();
                 UIManager.SetFocus();
             }
             catch (Exception exp)

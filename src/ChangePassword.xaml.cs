@@ -278,8 +278,9 @@ namespace IxtaVel
                 else if (User.AuthCode == "10051")
                 {
                     User.LoginThruODIN = true;
+                    // The callback logs out unless the timer has already ticked and done so.
                     MELBERENMessageBox.Show("Password Changed Successfully", "Password Changed",
-                        new Action<MessageBoxResult>(res => sleepThread_Tick(null, null)));
+                        new Action<MessageBoxResult>(res => { if (sleepThread == null || sleepThread.IsEnabled) sleepThread_Tick(null, null); }));
                     // The timer starts only when the workspace is unchanged. Otherwise, logout
                     // waits for the message-box callback.
                     if (!WSManager.HasWorkSpaceChanged())

@@ -17,8 +17,8 @@ namespace IxtaVel
 
                 string strClientLogoPath = Application.Current.Host.Source.AbsoluteUri;
                 // The logo URL is rebuilt from the XAP location by cutting at "/ClientBin"; if the
-                // XAP is hosted elsewhere IndexOf returns -1, Substring throws and the catch
-                // leaves the control without logo, data context or click handler.
+                // XAP is hosted elsewhere IndexOf returns -1, Substring throws and the catch logs
+                // it, leaving the control without logo, data context or click handler.
                 strClientLogoPath = strClientLogoPath.Substring(0, strClientLogoPath.IndexOf("/ClientBin"));
                 ImageClientLogo.Source = new BitmapImage(new Uri(strClientLogoPath + "/ClientBin/images/Client_logo.png", UriKind.Absolute));
                 this.DataContext = User.HeaderData;
@@ -26,7 +26,7 @@ namespace IxtaVel
             }
             catch (Exception ex)
             {
-
+                LogManager.WriteErrorLog("ClientLogoInner.cs", "ClientLogoInner", ex);
             }
         }
         private void button_Click(object sender, RoutedEventArgs e)

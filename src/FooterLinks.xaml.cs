@@ -153,7 +153,7 @@ namespace IxtaVel
                         // the current user's identity values. Substring throws if "/ClientBin" is
                         // absent; the catch logs it and stops creating the remaining links.
                         sNavigateURL = absoluteUri.Substring(0, absoluteUri.IndexOf("/ClientBin"))
-                                   + "IxtaVelAllied.aspx?MenuId=" + "2000&UserID=" + User.UserId + "&GroupId=" + User.GroupId + "&OCToken="
+                                   + "/IxtaVelAllied.aspx?MenuId=" + "2000&UserID=" + User.UserId + "&GroupId=" + User.GroupId + "&OCToken="
                                     + User.OCToken + "&ManagerId=" + User.ManagerIP + "&UserCode=" + User.UserCode + "&GroupCode=" + User.GroupCode + "&Product=LANTETOR";
                     }
 

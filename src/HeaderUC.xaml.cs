@@ -149,8 +149,17 @@ namespace IxtaVel
         void HeaderUC_Loaded(object sender, RoutedEventArgs e)
         {
             // Registration happens on Loaded rather than in the constructor, so it pairs with the
-            // Unregister in Unloaded when the control is loaded again.
+            // Unregister in Unloaded when the control is loaded again. The click handlers that
+            // Unloaded detached are attached again; detaching first keeps one of each.
             Messenger.Default.Register<AppInfoResponse>(this, ShowRefreshButton);
+            btnRefresh.Click -= new RoutedEventHandler(btnRefresh_Click);
+            btnRefresh.Click += new RoutedEventHandler(btnRefresh_Click);
+            btnLogout.Click -= new RoutedEventHandler(btnLogout_Click);
+            btnLogout.Click += new RoutedEventHandler(btnLogout_Click);
+            btnChat.Click -= new RoutedEventHandler(btnChat_Click);
+            btnChat.Click += new RoutedEventHandler(btnChat_Click);
+            btnRSS.Click -= new RoutedEventHandler(btnRSS_Click);
+            btnRSS.Click += new RoutedEventHandler(btnRSS_Click);
         }
         /// <summary>
         /// Shows refresh button in the console for Integrated mode
@@ -401,12 +410,11 @@ namespace IxtaVel
             // The cast is not null-checked. This handler is only attached to
             // ManageWorkSpace.Closed, so sender is always that type.
             ManageWorkSpace objManageWorkSpace = sender as ManageWorkSpace;
-            // The handler is attached even when the user cancels, and then LoadWorkSpace never
-            // fires it to detach itself. Each cancel therefore leaves one more subscription
-            // behind.
-            WSManager.WorkSpaceLoaded += new EventHandler<EventArgs>(UIManager_WorkSpaceLoaded);
+            // The handler is attached only for OK, since only LoadWorkSpace fires it to detach
+            // itself.
             if (objManageWorkSpace.DialogResult == MessageBoxResult.OK)
             {
+                WSManager.WorkSpaceLoaded += new EventHandler<EventArgs>(UIManager_WorkSpaceLoaded);
                 if (MainPage != null)
                     MainPage.progressBarIxtaVelMain.Show();
                 // The progress bar shown above is hidden only by UIManager_WorkSpaceLoaded, once
@@ -526,8 +534,10 @@ namespace IxtaVel
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogManager.WriteErrorLog("Header.cs", "ButtonExport_Click", ex);
+                MessageBox.Show("The workspace could not be exported.", "Export", System.Windows.MessageBoxButton.OK);
             }
         }
 
@@ -595,8 +605,12 @@ namespace IxtaVel
                         MainPage.progressBarIxtaVelMain.Hide();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogManager.WriteErrorLog("Header.cs", "ButtonImport_Click", ex);
+                if (MainPage != null)
+                    MainPage.progressBarIxtaVelMain.Hide();
+                MessageBox.Show("The workspace could not be imported.", "Import", System.Windows.MessageBoxButton.OK);
             }
         }
       

@@ -111,6 +111,7 @@ namespace IxtaVel
             }
             catch (Exception ex)
             {
+                LogManager.WriteErrorLog("Logout.cs", "hyperLink_Click", ex);
             }
 
         }

@@ -77,11 +77,11 @@ namespace IxtaVel
             }
             if (e.AddedItems.Count == 1)
             {
-                // Only the last assignment counts: the button is enabled only when CanDelete is
-                // false.
+                // Only the last assignment counts: CanDelete already leaves out the loaded
+                // workspace and the system default.
                 this.DeleteButton.IsEnabled = !(e.AddedItems[0] as SavedWorkSpaceObject).IsLoaded;
                 this.DeleteButton.IsEnabled = !((e.AddedItems[0] as SavedWorkSpaceObject).FileName == "SystemDefault");
-                this.DeleteButton.IsEnabled = !(e.AddedItems[0] as SavedWorkSpaceObject).CanDelete;
+                this.DeleteButton.IsEnabled = (e.AddedItems[0] as SavedWorkSpaceObject).CanDelete;
             }
         }
 

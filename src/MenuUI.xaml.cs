@@ -71,7 +71,12 @@ namespace IxtaVel
                     prevSelectedMenu = (ParentMenuPanel.Children[0] as RadioButton);
                     foreach (Menu objSubMenu in MenuManager.GetChildMenuList("1"))
                     {
-                        if (CheckProductAllowedForSubMenu(objSubMenu))
+                        // The same menus stay hidden as when the parent is clicked.
+                        if ((objSubMenu.MenuId == "236" || objSubMenu.MenuId == "237") && (ConfigManager.CONST_ALERT_ALLOWED == "OFF" || User.LoginMode == 1))
+                            continue;
+                        if (objSubMenu.MenuId == "269" && (ConfigManager.CONST_EVENT_SCANNER_ALLOWED == "OFF" || User.LoginMode == 1))
+                            continue;
+                        if (CheckProductAllowedForSubMenu(objSubMenu) && objSubMenu.MenuHeader != "Advance Chart")
                         {
                             MenuButton subMenuButton = new MenuButton(objSubMenu);
                             SubMenuPanel.Children.Add(subMenuButton);

@@ -94,8 +94,7 @@ namespace IxtaVel
 
         void objUserSettings_evtSecretQuestionsLoaded()
         {
-            // The value path is set, but SelectedIndexChanged takes the code from the index, not
-            // from nSecretQuestCode.
+            // SelectedIndexChanged takes the code from the value path, nSecretQuestCode.
             cmbSecretQuestions.ItemsSource = objUserSettings.BindableDataSources["TBData"];
             cmbSecretQuestions.DisplayMemberPath = "sSecretQuestion";
             cmbSecretQuestions.SelectedValuePath = "nSecretQuestCode";
@@ -164,7 +163,7 @@ namespace IxtaVel
             {
                 lblResponseMsg.Content = string.Empty;
                 // Setting index 0 fires SelectedIndexChanged, which sets the question code back to
-                // "1".
+                // the first question's.
                 cmbSecretQuestions.SelectedIndex = 0;
 
                 objUserSettings.ClearForgotPwdDetails();
@@ -179,11 +178,10 @@ namespace IxtaVel
         {
             try
             {
-                // The question code is the position in the list plus 1, so index 0 gives "1". This
-                // assumes the codes are numbered in the same order as the list. Index -1, meaning
+                // The question code is the selected question's nSecretQuestCode. Index -1, meaning
                 // nothing selected, is skipped.
                 if (cmbSecretQuestions.SelectedIndex >= 0)
-                    objUserSettings.SecretQuestionCode = Convert.ToString(cmbSecretQuestions.SelectedIndex + 1);
+                    objUserSettings.SecretQuestionCode = Convert.ToString(cmbSecretQuestions.SelectedValue);
             }
             catch (Exception exp)
             {

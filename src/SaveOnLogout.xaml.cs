@@ -86,7 +86,7 @@ namespace IxtaVel
                         {
                             if (wrkItem.Type == "Profile")
                             {
-                                if (String.IsNullOrEmpty(wrkItem.Name))
+                                if (String.IsNullOrWhiteSpace(wrkItem.Name))
                                 {
                                     validationsummary.Errors.Add(new ValidationSummaryItem()
                                     {
@@ -97,8 +97,9 @@ namespace IxtaVel
                                 }
 
                                 // A null Name is flagged by the check above but still throws here
-                                // when Trim is called; the catch then logs it. An empty name
-                                // passes this regex, because * allows zero characters.
+                                // when Trim is called; the catch then logs it. An empty or blank
+                                // name passes this regex, because * allows zero characters, so
+                                // the check above refuses it.
                                 if (!elemMatch.IsMatch(wrkItem.Name.Trim()))
                                 {
                                     validationsummary.Errors.Add(new ValidationSummaryItem()
@@ -128,7 +129,7 @@ namespace IxtaVel
 
                             if (wrkItem.Type == "Column View")
                             {
-                                if (String.IsNullOrEmpty(wrkItem.Name))
+                                if (String.IsNullOrWhiteSpace(wrkItem.Name))
                                 {
                                     validationsummary.Errors.Add(new ValidationSummaryItem()
                                     {

@@ -78,9 +78,10 @@ namespace IxtaVel
             // Forces upper case. Assigning Text raises TextChanged again, but the second pass
             // leaves the text unchanged, so it stops there.
             string text = tboxWorkSpaceName.Text.ToUpper();
+            int iCaret = tboxWorkSpaceName.SelectionStart;
             tboxWorkSpaceName.Text = text;
-            // Setting Text moves the caret, so it is put back at the end to let typing continue.
-            tboxWorkSpaceName.SelectionStart = tboxWorkSpaceName.Text.Length;
+            // Setting Text moves the caret, so it is put back where it was to let typing continue.
+            tboxWorkSpaceName.SelectionStart = iCaret;
         }
 
         private void C1Window_KeyDown(object sender, KeyEventArgs e)

@@ -66,6 +66,7 @@ namespace IxtaVel
             catch (Exception ex)
             {
                 LogManager.WriteErrorLog("UserGeneralPreferences.xaml.cs", "btnSave_Click", ex);
+                objGen_evtSavedGeneralPreferences(false);
             }
         }
         void objGen_evtSavedGeneralPreferences(bool bIsSuccess)
@@ -85,6 +86,8 @@ namespace IxtaVel
 
         private void btnRestoreDefaults_Click(object sender, RoutedEventArgs e)
         {
+            // Detached first, so repeated clicks keep one handler for Unloaded to remove.
+            objGen.evtRestoreUserGenPreferences -= new GeneralPreferences.RestoreUserGenPreferences(objGen_evtRestoreUserGenPreferences);
             objGen.evtRestoreUserGenPreferences += new GeneralPreferences.RestoreUserGenPreferences(objGen_evtRestoreUserGenPreferences);
             try
             {

@@ -233,9 +233,8 @@ namespace IxtaVel
 		        }
 		        GetSavedWorkSpaces();
 		    }
-		    catch (Exception)
-		    {
-		    }
+		    catch (Exception ex)
+		    { LogManager.WriteErrorLog(@"WSManager.cs", "DeleteWorkSpace", ex); }
 		}
 		/// <summary>
 		/// Downloads the default layout for the current screen resolution from the site's
@@ -254,8 +253,8 @@ namespace IxtaVel
 						{
 							menuitems = new List<UIFactoryObject>();
 							DataContractSerializer sz = new DataContractSerializer(menuitems.GetType());
-							XmlReader reader = XmlReader.Create(rc.Result);
-							menuitems = sz.ReadObject(reader) as List<UIFactoryObject>;
+							using (XmlReader reader = XmlReader.Create(rc.Result, new XmlReaderSettings { CloseInput = true }))
+								menuitems = sz.ReadObject(reader) as List<UIFactoryObject>;
 							if (menuitems != null)
 								InvokeFactoryObjects(menuitems);
 							// DefaultWorkSpace is true, so the list just applied through
@@ -305,7 +304,7 @@ namespace IxtaVel
                             dir = User.UserId + User.GroupId + "\\";
                         }
 						if (store.DirectoryExists(User.UserId + User.GroupId))
-							retVal = store.GetFileNames(dir).Where(w => !w.Contains(_MWGridLineSettingWS)).Select(a => new SavedWorkSpaceObject { FileName = a, CanDelete = a == "SystemDefault" || a == ActiveWorkSpace, IsLoaded = a == ActiveWorkSpace }).ToList();
+							retVal = store.GetFileNames(dir).Where(w => !w.Contains(_MWGridLineSettingWS)).Select(a => new SavedWorkSpaceObject { FileName = a, CanDelete = a != "SystemDefault" && a != ActiveWorkSpace, IsLoaded = a == ActiveWorkSpace }).ToList();
 					}
 					catch (IsolatedStorageException ex)
 					{ LogManager.WriteErrorLog(@"WSManager.cs", "GetSavedWorkSpaces", ex); }
@@ -432,7 +431,8 @@ namespace IxtaVel
 
 					menuitems.Remove(eTM);
 				}
-				// Unlike SaveWorkSpace, this skips MenuId 291, not 227.
+				// Skips the Change Password panel (291), open while a password change asks this,
+				// and the Message Board (227), which SaveWorkSpace leaves out.
 				var eMB = menuitems.FirstOrDefault(a => a.MenuItem.MenuId == "291");
 				if (eMB != null)
 				{
@@ -441,6 +441,7 @@ namespace IxtaVel
 
 					menuitems.Remove(eMB);
 				}
+				menuitems = menuitems.Where(a => a.MenuItem.MenuId != "227").ToList();//Message board..
 
 				if (menuitems.Count == UIFactoryObjects.Count)
 				{

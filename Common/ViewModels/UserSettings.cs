@@ -101,7 +101,7 @@ public class UserSettings : BaseViewModel
         }
     }
 
-    /// <summary>Checks the form: password given and not over PASSWORD_LENGTH, a question chosen, an answer of 3 to 50 characters.</summary>
+    /// <summary>Checks the form: password given, not over PASSWORD_LENGTH and without '|' or '=' (NNSL9), a question chosen, an answer of 3 to 50 characters.</summary>
     public void ValidatePasswordSettings()
     {
         ClearAllErrors();
@@ -109,6 +109,7 @@ public class UserSettings : BaseViewModel
         string strAnswer = SecretAnswer.Trim();
         if (Password.Length == 0) AddError("Password", "Please enter Password.");
         else if (int.TryParse(ConfigManager.PASSWORD_LENGTH, out iMaxLength) && Password.Length > iMaxLength) AddError("Password", ConfigManager.GetMessage("NNSL7", "Password is too long."));
+        else if (Password.IndexOfAny(new[] { '|', '=' }) >= 0) AddError("Password", ConfigManager.GetMessage("NNSL9", "Password must contain letters and digits."));
         if (string.IsNullOrEmpty(SecretQuestionCode) || SecretQuestionCode == "0") AddError("SecretQuestionCode", "Please select a Secret Question.");
         if (strAnswer.Length == 0) AddError("SecretAnswer", "Please enter the Secret Answer.");
         else if (strAnswer.Length < 3 || strAnswer.Length > 50) AddError("SecretAnswer", "Secret Answer must be 3 to 50 characters long.");

@@ -16,17 +16,6 @@ namespace IxtaVel.BL
     /// </summary>
     public class AddendumNotice
     {
-        #region members
-
-        /// <summary>
-        /// Filled by the worker's DoWork and read in RunWorkerCompleted, so the event gets whatever
-        /// the latest worker built; overlapping calls share this one field.
-        /// </summary>
-        AddendumNoticeEventArgs noticeAcceptedResponse = null;
-        AddendumNoticeEventArgs saveNoticeResponse = null;
-
-        #endregion
-
         /// <summary>
         /// Delegate to handle Accept Notice
         /// </summary>
@@ -70,19 +59,23 @@ namespace IxtaVel.BL
 
         void bgwAcceptedNotice_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A failed call or worker is logged and reported as a failure.
+            if (e.Error != null)
+                LogManager.WriteErrorLog("AddendumNotice.cs", "bgwAcceptedNotice_DoWork", e.Error);
             if (GetAcceptedNoticeCompleted != null)
             {
                 // Raised even when no rows came back; the args then hold no bindable lists and
                 // ResponseStatus stays at its default.
-                GetAcceptedNoticeCompleted(this, noticeAcceptedResponse);
+                GetAcceptedNoticeCompleted(this, e.Error == null ? (AddendumNoticeEventArgs)e.Result : new AddendumNoticeEventArgs());
             }
         }
 
         void bgwAcceptedNotice_DoWork(object sender, DoWorkEventArgs e)
         {
-            // A fresh args object per response, so lists from an earlier call never leak into this
-            // one.
-            noticeAcceptedResponse = new AddendumNoticeEventArgs();
+            // A fresh args object per worker, so lists from an earlier or overlapping call never
+            // leak into this one.
+            AddendumNoticeEventArgs noticeAcceptedResponse = new AddendumNoticeEventArgs();
+            e.Result = noticeAcceptedResponse;
             LanteTorWCF.GetAccepetdNoticeStatusCompletedEventArgs objAcceptedStatusArgs = e.Argument as LanteTorWCF.GetAccepetdNoticeStatusCompletedEventArgs;
             // Tables and rows are looked up by the string key "0", not by integer index.
             SLDataTable acceptedNotices = objAcceptedStatusArgs.Result.ResponseSLDataSet.Tables["0"];
@@ -136,9 +129,11 @@ namespace IxtaVel.BL
 
         void bgwSaveNotice_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+                LogManager.WriteErrorLog("AddendumNotice.cs", "bgwSaveNotice_DoWork", e.Error);
             if (SaveNoticeStatusCompleted != null)
             {
-                SaveNoticeStatusCompleted(this, saveNoticeResponse);
+                SaveNoticeStatusCompleted(this, e.Error == null ? (AddendumNoticeEventArgs)e.Result : new AddendumNoticeEventArgs());
             }
         }
 
@@ -146,7 +141,8 @@ namespace IxtaVel.BL
         {
             // Only ResponseStatus is passed on; the save reply carries no data for the caller.
             LanteTorWCF.SaveNoticeStatusDetailsCompletedEventArgs objCirAllocationArgs = e.Argument as LanteTorWCF.SaveNoticeStatusDetailsCompletedEventArgs;
-            saveNoticeResponse = new AddendumNoticeEventArgs();
+            AddendumNoticeEventArgs saveNoticeResponse = new AddendumNoticeEventArgs();
+            e.Result = saveNoticeResponse;
             saveNoticeResponse.ResponseStatus = objCirAllocationArgs.Result.ResponseStatus;
         }
 

@@ -17,16 +17,6 @@ namespace IxtaVel.BL
     /// </summary>
     public class MyMailbox
     {
-        #region --Required fields and declarations--
-        /// <summary>
-        /// There is one shared result slot per operation. Two overlapping calls of the same kind
-        /// can overwrite each other's result before the first Completed event is raised.
-        /// </summary>
-        MyMailboxEventArgs clientInboxResponse = null;
-        MyMailboxEventArgs masterCategoryResponse = null;
-        MyMailboxEventArgs sendMailResponse = null;
-        #endregion
-
         #region --Event declarations--
 
         /// <summary>
@@ -77,27 +67,30 @@ namespace IxtaVel.BL
 
         /// <summary>
         /// Raised even when the call failed. Listeners then get an empty MyMailboxEventArgs with no
-        /// "TBData" entry and the default unread count.
+        /// "TBData" entry and the default unread count; a worker's error is logged.
         /// </summary>
         private void bgwClientInbox_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+                LogManager.WriteErrorLog("MyMailbox.cs", "bgwClientInbox_DoWork", e.Error);
             if (GetClientInboxDetailsCompleted != null)
             {
-                this.GetClientInboxDetailsCompleted(this, clientInboxResponse);
+                this.GetClientInboxDetailsCompleted(this, e.Error == null ? (MyMailboxEventArgs)e.Result : new MyMailboxEventArgs());
             }
         }
         private void bgwClientInbox_DoWork(object sender, DoWorkEventArgs e)
         {
-            clientInboxResponse = new MyMailboxEventArgs();
+            // Each worker fills its own result, so overlapping calls don't share one.
+            MyMailboxEventArgs clientInboxResponse = new MyMailboxEventArgs();
+            e.Result = clientInboxResponse;
 
             // A cast failure gives null here. The next line would then throw inside DoWork, and
-            // the exception would surface only in RunWorkerCompleted's e.Error, which is not
-            // inspected.
+            // the exception would surface in RunWorkerCompleted's e.Error.
             GetClientInboxDetailsCompletedEventArgs objClientInboxVM = e.Argument as GetClientInboxDetailsCompletedEventArgs;
 
-            // Session validation runs before the Error check, so it receives a possibly null
-            // Result.
-            CommonMethods.ValidateSession(objClientInboxVM.Result);
+            // Session validation runs only for a call that did not fail, whose Result can be read.
+            if (objClientInboxVM.Error == null)
+                CommonMethods.ValidateSession(objClientInboxVM.Result);
             if (objClientInboxVM.Error == null && objClientInboxVM.Result != null && objClientInboxVM.Result.ResponseStatus)
             {
                 SLDataSet objDs = objClientInboxVM.Result.ResponseSLDataSet;
@@ -146,18 +139,22 @@ namespace IxtaVel.BL
 
         private void bgwMasterCategory_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+                LogManager.WriteErrorLog("MyMailbox.cs", "bgwMasterCategory_DoWork", e.Error);
             if (GetSubjectCategoryCompleted != null)
             {
-                this.GetSubjectCategoryCompleted(this, masterCategoryResponse);
+                this.GetSubjectCategoryCompleted(this, e.Error == null ? (MyMailboxEventArgs)e.Result : new MyMailboxEventArgs());
             }
         }
         private void bgwMasterCategory_DoWork(object sender, DoWorkEventArgs e)
         {
-            masterCategoryResponse = new MyMailboxEventArgs();
+            MyMailboxEventArgs masterCategoryResponse = new MyMailboxEventArgs();
+            e.Result = masterCategoryResponse;
 
             GetSubjectCategoryCompletedEventArgs objClientInboxVM = e.Argument as GetSubjectCategoryCompletedEventArgs;
 
-            CommonMethods.ValidateSession(objClientInboxVM.Result);
+            if (objClientInboxVM.Error == null)
+                CommonMethods.ValidateSession(objClientInboxVM.Result);
             if (objClientInboxVM.Error == null && objClientInboxVM.Result != null && objClientInboxVM.Result.ResponseStatus)
             {
                 SLDataSet objDs = objClientInboxVM.Result.ResponseSLDataSet;
@@ -200,21 +197,26 @@ namespace IxtaVel.BL
 
         private void bgwInsertMail_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+                LogManager.WriteErrorLog("MyMailbox.cs", "bgwInsertMail_DoWork", e.Error);
             if (InsertClientMailsCompleted != null)
             {
-                this.InsertClientMailsCompleted(this, sendMailResponse);
+                this.InsertClientMailsCompleted(this, e.Error == null ? (MyMailboxEventArgs)e.Result : new MyMailboxEventArgs());
             }
         }
         private void bgwInsertMail_DoWork(object sender, DoWorkEventArgs e)
         {
-            sendMailResponse = new MyMailboxEventArgs();
+            MyMailboxEventArgs sendMailResponse = new MyMailboxEventArgs();
+            e.Result = sendMailResponse;
 
             InsertClientMailsCompletedEventArgs objClientInboxVM = e.Argument as InsertClientMailsCompletedEventArgs;
 
-            CommonMethods.ValidateSession(objClientInboxVM.Result);
-            // Result is read without checking Error. A faulted call throws here, and listeners
-            // then receive a fresh args object with the default ResponseStatus.
-            sendMailResponse.ResponseStatus = objClientInboxVM.Result.ResponseStatus;
+            // A faulted call leaves the default ResponseStatus, false; its Result is not read.
+            if (objClientInboxVM.Error == null)
+            {
+                CommonMethods.ValidateSession(objClientInboxVM.Result);
+                sendMailResponse.ResponseStatus = objClientInboxVM.Result.ResponseStatus;
+            }
         }
 
         #endregion
@@ -232,7 +234,7 @@ namespace IxtaVel.BL
             StringBuilder objRequest = new StringBuilder();
             try
             {
-                // Values are appended unescaped. A "|" or "=" inside the content or name would
+                // The typed content is escaped (Uri.EscapeDataString), so a "|" or "=" in it can't
                 // split or corrupt the pair boundaries that the receiver parses.
                 objRequest.Append(((int)RequestHeader.FormName) + "=" + "MyMailbox");
                 objRequest.Append("|");
@@ -248,7 +250,7 @@ namespace IxtaVel.BL
                 objRequest.Append("|");
                 objRequest.Append("Subject=" + sSubCategoryId);
                 objRequest.Append("|");
-                objRequest.Append("Content=" + sContent);
+                objRequest.Append("Content=" + Uri.EscapeDataString(sContent));
                 objRequest.Append("|");
                 objRequest.Append(((int)RequestHeader.TokenId) + "=" + sTokenId);
                 objRequest.Append("|");

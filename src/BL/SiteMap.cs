@@ -24,8 +24,9 @@ namespace IxtaVel.BL
             set
             {
                 _selectedParentMenu = value;
-                // A parent with no submenus opens at once when selected and is marked open.
-                if (_selectedParentMenu != null && !_selectedParentMenu.SubMenus.Any())
+                // A parent with no submenus opens at once when selected and is marked open. The
+                // "Others" group, which has no MenuId, is never opened, even when empty.
+                if (_selectedParentMenu != null && _selectedParentMenu.MenuId != null && !_selectedParentMenu.SubMenus.Any())
                 {
                     OpenParentMenu(_selectedParentMenu.MenuId, _selectedParentMenu.Browser, _selectedParentMenu.MenuHeight, _selectedParentMenu.MenuWidth);
                     _selectedParentMenu.IsOpen = true;

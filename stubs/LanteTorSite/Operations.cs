@@ -232,16 +232,17 @@ namespace LanteTorSite
             return Ok(Rows(lstMails).Count(m => Str(m["bRead"]) == "0").ToString(), lst.OrderByDescending(m => Str(m["dtDate"])).ThenByDescending(m => int.Parse(Str(m["nId"]))).ToList());
         }
 
-        /// <summary>InsertClientMails(req{ClientName,AdminName,Subject,Content}): adds the mail (bRead "1") to the user's mailbox.</summary>
+        /// <summary>InsertClientMails(req{ClientName,AdminName,Subject,Content (Uri-escaped)}): adds the mail (bRead "1") to the user's mailbox.</summary>
         static JsonNode InsertClientMails(Call c)
         {
             if (c.Session == null) return Expired(c);
             JsonObject objCat = Rows(c.S.List("MailCategories")).FirstOrDefault(x => Str(x["nSubCategoryId"]) == c["Subject"]);
             if (objCat == null) return Fail(1, "Select a subject.");
-            if (string.IsNullOrWhiteSpace(c["Content"])) return Fail(2, "Enter the message.");
+            string strContent = Uri.UnescapeDataString(c["Content"] ?? "");
+            if (string.IsNullOrWhiteSpace(strContent)) return Fail(2, "Enter the message.");
             c.S.List("Mails", c.Session.User).Add(new JsonObject
             {
-                ["nId"] = c.S.NextId().ToString(), ["sSubject"] = objCat["sSubCategory"]?.DeepClone(), ["nSubCategoryId"] = c["Subject"], ["sContent"] = c["Content"],
+                ["nId"] = c.S.NextId().ToString(), ["sSubject"] = objCat["sSubCategory"]?.DeepClone(), ["nSubCategoryId"] = c["Subject"], ["sContent"] = strContent,
                 ["sFrom"] = c["ClientName"] ?? Str(c.Session.User["UserName"]), ["sTo"] = c["AdminName"] ?? "", ["dtDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", Inv), ["bRead"] = "1"
             });
             return Ok("Mail sent.");

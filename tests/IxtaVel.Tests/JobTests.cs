@@ -37,8 +37,8 @@ namespace IxtaVel.Tests
             Assert.Equal("10000", User.AuthCode);
             Assert.NotNull(Shell.Find<MainPage>());
             Assert.Equal(S.SiteMenus("0"), Shell.Find<StackPanel>(p => p.Name == "ParentMenuPanel").Children.OfType<RadioButton>().Select(r => (string)r.Tag));
-            // Submenus of menu "1" without MF and IPO, whose products DEMO lacks.
-            Assert.Equal(S.SiteMenus("1").Except(new[] { "301", "302" }), SubMenuIds());
+            // Submenus of menu "1" without MF and IPO, whose products DEMO lacks, and the chart (227) the strip hides.
+            Assert.Equal(S.SiteMenus("1").Except(new[] { "301", "302", "227" }), SubMenuIds());
             HeaderUC objHeader = Shell.Find<HeaderUC>();
             Assert.Equal("G1", Text(objHeader, "txtBranchId"));
             Assert.Equal("DEMO", Text(objHeader, "txtClientId"));
@@ -149,21 +149,29 @@ namespace IxtaVel.Tests
         {
             S.SiteUser()["SecretQuestion"] = "";
             S.SiteUser()["SecretAnswer"] = "";
-            S.Ready();
-            MenuManager.InvokeMenu("225", null, null);
-            PasswordSettings v = null;
-            Assert.True(S.Until(() => (v = Tab<PasswordSettings>()) != null && v.Get<C1ComboBox>("cmbSecretQuestions").Items.Count == 3));
-            Assert.True(S.Until(() => v.Get<TextBlock>("txtMsg").Visibility == Visibility.Visible));
-            Assert.Equal(ConfigManager.dMsgMaster["NNSL182"], v.Get<TextBlock>("txtMsg").Text);
+            // Question codes that are not the list positions: 5, 7, 9.
+            JsonArray lstQuestions = S.State.List("SecretQuestions");
+            string strQuestions = lstQuestions.ToJsonString();
+            for (int i = 0; i < lstQuestions.Count; i++) lstQuestions[i]["nSecretQuestCode"] = (5 + 2 * i).ToString();
+            try
+            {
+                S.Ready();
+                MenuManager.InvokeMenu("225", null, null);
+                PasswordSettings v = null;
+                Assert.True(S.Until(() => (v = Tab<PasswordSettings>()) != null && v.Get<C1ComboBox>("cmbSecretQuestions").Items.Count == 3));
+                Assert.True(S.Until(() => v.Get<TextBlock>("txtMsg").Visibility == Visibility.Visible));
+                Assert.Equal(ConfigManager.dMsgMaster["NNSL182"], v.Get<TextBlock>("txtMsg").Text);
 
-            S.Do("type txtPassword " + Shell.Password, "select cmbSecretQuestions 1", "type txtSecretAns Lisbon", "click btnSubmit");
-            Assert.True(S.Until(() => "Lisbon" == (string)S.SiteUser()["SecretAnswer"]));
-            Assert.Equal("2", (string)S.SiteUser()["SecretQuestion"]);
+                S.Do("type txtPassword " + Shell.Password, "select cmbSecretQuestions 1", "type txtSecretAns Lisbon", "click btnSubmit");
+                Assert.True(S.Until(() => "Lisbon" == (string)S.SiteUser()["SecretAnswer"]));
+                Assert.Equal("7", (string)S.SiteUser()["SecretQuestion"]);
             Assert.True(S.Until(() => v.Get<TextBlock>("txtMsg").Visibility == Visibility.Collapsed));
             Assert.False(string.IsNullOrEmpty(Convert.ToString(v.Get<ContentControl>("lblResponseMsg").Content)));
 
-            S.Do("click btnCancel");
-            Assert.Equal(string.Empty, Convert.ToString(v.Get<ContentControl>("lblResponseMsg").Content));
+                S.Do("click btnCancel");
+                Assert.Equal(string.Empty, Convert.ToString(v.Get<ContentControl>("lblResponseMsg").Content));
+            }
+            finally { S.State.Data["SecretQuestions"] = JsonNode.Parse(strQuestions); }
         }
 
         [Fact]
@@ -248,9 +256,9 @@ namespace IxtaVel.Tests
             Assert.Equal("Unread: " + iUnread, Text(v, "txtUnreadCount"));
 
             v.Get<ComboBox>("cmbCategory").SelectedIndex = 2;
-            S.Do("type txtContent Please call me back", "click Send");
+            S.Do("type txtContent Please call me back|Subject=1 at 50%", "click Send");
             Assert.True(S.Until(() => Text(v, "txtStatus") == "Mail sent."));
-            Assert.Contains(S.SiteUser()["Mails"].AsArray(), m => (string)m["sContent"] == "Please call me back");
+            Assert.Contains(S.SiteUser()["Mails"].AsArray(), m => (string)m["sContent"] == "Please call me back|Subject=1 at 50%");
             Assert.True(S.Until(() => v.Get<ItemsControl>("dgInbox").ItemsSource.Cast<object>().Count() == S.SiteUser()["Mails"].AsArray().Count));
         }
 
@@ -417,6 +425,15 @@ namespace IxtaVel.Tests
             Assert.Equal(Visibility.Visible, objHeader.Get<Button>("btnRefresh").Visibility);
             objHeader.Get<Button>("btnRefresh").PerformClick();
             Assert.Equal("101", Convert.ToString(Shell.Trading("LastOperationId")));
+            // A header unloaded and loaded again keeps its buttons working.
+            Panel objParent = (Panel)VisualTreeHelper.GetParent(objHeader);
+            objParent.Children.Remove(objHeader);
+            S.Pump(50);
+            objParent.Children.Add(objHeader);
+            S.Pump(50);
+            AppDomain.CurrentDomain.GetAssemblies().Last(a => a.GetName().Name == "IxtaVel.Trading").GetType("IxtaVel.Trading.TradingServiceManager").GetField("LastOperationId").SetValue(null, null);
+            objHeader.Get<Button>("btnRefresh").PerformClick();
+            Assert.Equal("101", Convert.ToString(Shell.Trading("LastOperationId")));
             Messenger.Default.Send(new AppInfoResponse { AppMode = 5 });
             Assert.Equal(Visibility.Collapsed, objHeader.Get<Button>("btnRefresh").Visibility);
 
@@ -450,6 +467,14 @@ namespace IxtaVel.Tests
             Assert.Equal(DateTime.Now.Year.ToString(), Text(objClock, "txtYear"));
             string strFirst = Text(objClock, "txtFrstSec") + Text(objClock, "txtLstSec");
             Assert.True(S.Until(() => Text(objClock, "txtFrstSec") + Text(objClock, "txtLstSec") != strFirst, 2500));
+
+            // A server a day ahead keeps its date on each tick (called here, as clocks of earlier shells tick too).
+            DateTime dtServer = DateTime.Now.AddDays(1);
+            User.OdinMgrDate = dtServer;
+            Shell.Call(objClock, "SetClock");
+            Shell.Call(objClock, "timer_Tick", null, EventArgs.Empty);
+            Assert.Equal(dtServer.Date, User.OdinMgrDate.Date);
+            S.Dirty();
         }
 
         [Fact]

@@ -33,6 +33,7 @@ namespace IxtaVel.Tests
         [InlineData("12345678", "NNSL9")]
         [InlineData("abcdefgh", "NNSL9")]
         [InlineData("Abc 1234", "NNSL9")]
+        [InlineData("Abc1|67=X", "NNSL9")]
         public void AutoLock_RefusesBadPasswordsWithoutAskingTheSite(string strPassword, string strExpected)
         {
             S.Ready();
@@ -42,6 +43,40 @@ namespace IxtaVel.Tests
             w.Get<Button>("OKButton").PerformClick();
             S.Pump(300);
             Assert.Equal(new[] { Msg(strExpected) }, Errors(w, "vsPswdErrors"));
+        }
+
+        [Fact]
+        public void AutoLock_UnlockingBeforeTheTimeoutStopsItsTimer()
+        {
+            S.Ready();
+            int iTimeout = ConfigManager.CONSOLELOCK_TIMEOUT_VALUE;
+            ConfigManager.CONSOLELOCK_TIMEOUT_VALUE = 1500;
+            try
+            {
+                ConsoleAutoLockHelper.LockConsole();
+                S.Do("type txtPwd " + Shell.Password, "click OKButton");
+                Assert.True(S.Until(() => Shell.Windows<AutoLock>().Count == 0));
+                S.Pump(2000);
+                Assert.False(User.ConsoleTimeOut);
+            }
+            finally { ConfigManager.CONSOLELOCK_TIMEOUT_VALUE = iTimeout; }
+        }
+
+        [Fact]
+        public void AutoLock_AFailedCallSaysAuthenticationFailed()
+        {
+            S.Ready();
+            AutoLock w = new AutoLock();
+            w.Get<DispatcherTimer>("timerStopSocket").Stop();
+            w.Get<PasswordBox>("txtPwd").Password = Shell.Password;
+            Uri objSource = Application.Current.Host.Source;
+            try
+            {
+                Application.Current.Host.Source = new Uri("http://127.0.0.1:9/ClientBin/IxtaVel.xap");
+                w.Get<Button>("OKButton").PerformClick();
+            }
+            finally { Application.Current.Host.Source = objSource; }
+            Assert.True(S.Until(() => Errors(w, "vsPswdErrors").Contains("Authentication Failed."), 10000));
         }
 
         #endregion
@@ -81,6 +116,7 @@ namespace IxtaVel.Tests
         [InlineData("WorkSpace", "MY DESK", "WorkSpace name contains invalid characters")]
         [InlineData("WorkSpace", "SYSTEMDEFAULT", "Default work space cannot be replaced")]
         [InlineData("Profile", "", "NNSL105")]
+        [InlineData("Profile", "   ", "NNSL105")]
         [InlineData("Profile", "bad name!", "NNSL195")]
         [InlineData("Profile", "Existing", "PR5")]
         [InlineData("Column View", "", "NNSL106")]
@@ -383,10 +419,12 @@ namespace IxtaVel.Tests
             Assert.Equal(new[] { "DESK3" }, StoreFiles(strDir + "/selected"));
             SavedWorkSpaceObject o = WSManager.GetSavedWorkSpaces().Single(x => x.FileName == "DESK3");
             Assert.True(o.IsLoaded);
+            Assert.False(o.CanDelete);
             Assert.DoesNotContain(WSManager.SavedWorkSpaces, x => x.FileName.Contains("_MWGL"));
 
             WSManager.LoadWorkSpace("SystemDefault");
             Assert.True(S.Until(() => UIManager.GetUIEntity("201") != null && UIManager.GetUIEntity("240") == null));
+            Assert.Equal(new[] { "DESK3" }, WSManager.GetSavedWorkSpaces().Where(x => x.CanDelete).Select(x => x.FileName));
             WSManager.LoadWorkSpace("DESK3");
             Assert.True(S.Until(() => UIManager.GetUIEntity("240") != null));
             Assert.Equal("DESK3", WSManager.ActiveWorkSpace);
@@ -398,13 +436,20 @@ namespace IxtaVel.Tests
         }
 
         [Fact]
-        public void WSManager_ChangeDetection_TheGridLineFlagCountsAsAChange()
+        public void WSManager_ChangeDetection_TheGridLineFlagCountsTheMessageBoardDoesNot()
         {
             S.Ready(bFresh: true);
             Assert.False(WSManager.HasWorkSpaceChanged());
             User.bMWGridLineSettingWSChanged = true;
             try { Assert.True(WSManager.HasWorkSpaceChanged()); }
             finally { User.bMWGridLineSettingWSChanged = false; }
+
+            // The Message Board (227) is left out of a saved workspace, and so of the comparison.
+            MenuManager.InvokeMenu("227", null, null);
+            Assert.True(S.Until(() => UIManager.GetUIEntity("227") != null));
+            WSManager.SaveWorkSpace("DESK4", false, true);
+            Assert.False(WSManager.HasWorkSpaceChanged());
+            S.Dirty();
         }
 
         [Theory]
@@ -420,6 +465,7 @@ namespace IxtaVel.Tests
             w.ShowModal();
             S.Pump();
             w.Get<ListBox>("listboxSavedWorkSpaces").SelectedItem = w.ItemsSource.First(x => x.FileName == strSelected);
+            Assert.Equal(bDeletes, w.Get<Button>("DeleteButton").IsEnabled);
             w.Get<Button>("DeleteButton").PerformClick();
             S.Pump();
             if (bDeletes) S.Do("click btnYes");
