@@ -210,7 +210,7 @@ namespace IxtaVel.Tests
         #region Custom hotkeys
 
         [Fact]
-        public void CustomHotkey_ClickingAnotherTemplateAndYesSavesTheTemplateLeft()
+        public void CustomHotkey_ClickingAnotherTemplateAndYesSavesTheTemplateLeftAndNoDropsIt()
         {
             S.Ready();
             JsonArray lstOld = S.SiteUser()["HotkeyTemplates"].AsArray();
@@ -230,6 +230,24 @@ namespace IxtaVel.Tests
                 Assert.True(S.Until(() => Shell.MessageText() == ConfigManager.dMsgMaster["NNSL294"]));
                 JsonNode objSaved = S.SiteUser()["HotkeyTemplates"].AsArray().FirstOrDefault(x => (string)x["sTemplateName"] == "SWING2");
                 Assert.Contains("239:Alt+L", (string)objSaved?["sMenuKeys"] ?? "");
+
+                // A change left with No is dropped: a later Save stores the template on screen.
+                S.CloseWindows();
+                t.SelectedParentMenu = t.ParentMenuList.First(m => m.MenuId == "2");
+                t.SelectedChildMenu = t.ChildMenuList.First(m => m.MenuId == "240");
+                t.SelectedKey = "K";
+                t.SelectedModifiers = new List<string> { "Alt" };
+                S.Do("click btnAdd", "click btnYes", "click SWING2", "click btnNo");
+                Assert.Equal("SWING2", t.SelectedTemplate.Key);
+                t.SelectedParentMenu = t.ParentMenuList.First(m => m.MenuId == "2");
+                t.SelectedChildMenu = t.ChildMenuList.First(m => m.MenuId == "240");
+                t.SelectedKey = "J";
+                t.SelectedModifiers = new List<string> { "Alt" };
+                S.Do("click btnAdd", "click btnYes");
+                v.Button("Save").PerformClick();
+                S.Do("click btnYes");
+                Assert.True(S.Until(() => ((string)S.SiteUser()["HotkeyTemplates"].AsArray().FirstOrDefault(x => (string)x["sTemplateName"] == "SWING2")?["sMenuKeys"] ?? "").Contains("240:Alt+J")));
+                Assert.DoesNotContain("240:Alt+K", (string)S.SiteUser()["HotkeyTemplates"].AsArray().First(x => (string)x["sTemplateName"] == "Default")["sMenuKeys"]);
             }
             finally
             {
