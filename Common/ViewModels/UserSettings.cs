@@ -15,7 +15,7 @@ public class SecretQuestion
 
 /// <summary>
 /// Password settings (menu 225): the secret question and answer, confirmed with the current password.
-/// Loads the questions, tells whether they are set, validates and saves (operations in PROTOCOL.md).
+/// Loads the questions, tells whether they are set, validates and saves (operations GetSecretQuestions, CheckPasswordSettings and SavePasswordSettings).
 /// </summary>
 public class UserSettings : BaseViewModel
 {

@@ -1,5 +1,5 @@
 // Stand-in for the LanteTor web service: every operation of Common's WCFClient, computed from the site's state and the request.
-// "req{k,..}" = fields of the first argument; the usual arguments are .
+// "req{k,..}" = fields of the first argument; the usual arguments are [req, token, txn] or [token, txn].
 using System;
 using System.Collections.Generic;
 using System.Globalization;

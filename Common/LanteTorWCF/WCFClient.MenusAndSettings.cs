@@ -1,5 +1,5 @@
-//File Name		    : WCFClient.Part2.cs
-//Functionality	    : LanteTor operations of the menus, password settings and preferences (see PROTOCOL.md).
+//File Name		    : WCFClient.MenusAndSettings.cs
+//Functionality	    : LanteTor operations of the menus, password settings and preferences.
 using System;
 
 namespace IxtaVel.Common.LanteTorWCF
