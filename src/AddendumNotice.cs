@@ -52,7 +52,7 @@ namespace IxtaVel
         {
             BL.AddendumNotice objAddendum = new BL.AddendumNotice();
             objAddendum.GetAcceptedNoticeCompleted += new EventHandler<AddendumNoticeEventArgs>(objAddendum_GetAcceptedNoticeCompleted);
-            objAddendum.GetAccepetdNoticeStatus();
+            objAddendum.GetAcceptedNoticeStatus();
         }
         #endregion
 

@@ -24,7 +24,7 @@ namespace IxtaVel
 
         private DateTime dt;
         private DateTime lostSeconds;
-        private TimeSpan tsOffSet;
+        private TimeSpan tsOffset;
 
         public AnalogClock()
         {
@@ -51,7 +51,7 @@ namespace IxtaVel
             dt = User.OdinMgrDate;
             // The whole date and time difference is kept, so a server a day ahead or behind the
             // local clock keeps its own date on every tick. The date fields are set only here.
-            tsOffSet = dt - DateTime.Now;
+            tsOffset = dt - DateTime.Now;
 
             Update(dt);
             txtDay.Text = Convert.ToString(dt.Day);
@@ -74,7 +74,7 @@ namespace IxtaVel
         private void timer_Tick(object sender, EventArgs e)
         {
             // Server time is the local clock plus the fixed offset captured at load.
-            dt = DateTime.Now.Add(tsOffSet);
+            dt = DateTime.Now.Add(tsOffset);
             // The "00" format gives two digits, e.g. second 7 shows as "0" and "7".
             txtLstSec.Text = dt.Second.ToString("00").Last().ToString();
             txtFrstSec.Text = dt.Second.ToString("00").First().ToString();

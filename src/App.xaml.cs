@@ -173,7 +173,7 @@ namespace IxtaVel
 
         private void NavigateInXAP()
         {
-            ProductXAPLoader.evtCompleteHandler += new ProductXAPLoader.DownloadCompled(ProductXAPLoader_DownloadCompled);
+            ProductXAPLoader.evtCompleteHandler += new ProductXAPLoader.DownloadCompleted(ProductXAPLoader_DownloadCompleted);
             ProductXAPLoader.LoadProductXAP();
         }
 
@@ -181,9 +181,9 @@ namespace IxtaVel
         /// Products are loaded: the stored preferences go to product "1" (operation "130"), then MainPage
         /// is shown once the menus it builds from are known.
         /// </summary>
-        private void ProductXAPLoader_DownloadCompled()
+        private void ProductXAPLoader_DownloadCompleted()
         {
-            ProductXAPLoader.evtCompleteHandler -= new ProductXAPLoader.DownloadCompled(ProductXAPLoader_DownloadCompled);
+            ProductXAPLoader.evtCompleteHandler -= new ProductXAPLoader.DownloadCompleted(ProductXAPLoader_DownloadCompleted);
             try
             {
                 ServiceManager.InvokeOperation("1", "130", objLogin.objDtPreferences);
@@ -194,7 +194,7 @@ namespace IxtaVel
             }
             catch (Exception ex)
             {
-                LogManager.WriteErrorLog("App.xaml.cs", "ProductXAPLoader_DownloadCompled", ex);
+                LogManager.WriteErrorLog("App.xaml.cs", "ProductXAPLoader_DownloadCompleted", ex);
             }
         }
 

@@ -14,7 +14,7 @@ namespace IxtaVel
 {
     public partial class AutoLock : C1Window
     {
-        string userPassoword;
+        string userPassword;
         /// <summary>
         /// Set once the timer has sent operation "102". It tells a successful unlock to send "101"
         /// afterwards.
@@ -95,7 +95,7 @@ namespace IxtaVel
             }
             else
             {
-                bool IsPasswardLengthDefered = false;
+                bool bPasswordRefused = false;
                 if (txtPwd.Password.Length > 0)
                 {
                     if (txtPwd.Password.Length > Convert.ToInt32(ConfigManager.PASSWORD_LENGTH))
@@ -103,14 +103,14 @@ namespace IxtaVel
                         obj = new System.Windows.Controls.ValidationSummaryItem();
                         obj.Message = ConfigManager.dMsgMaster["NNSL7"];
                         this.vsPswdErrors.Errors.Add(obj);
-                        IsPasswardLengthDefered = true;
+                        bPasswordRefused = true;
                     }
                     if (txtPwd.Password.Length < Convert.ToInt32(ConfigManager.MIN_PASSWORD_LENGTH))
                     {
                         obj = new System.Windows.Controls.ValidationSummaryItem();
                         obj.Message = ConfigManager.dMsgMaster["NNSL8"];
                         this.vsPswdErrors.Errors.Add(obj);
-                        IsPasswardLengthDefered = true;
+                        bPasswordRefused = true;
                     }
                     // The lookaheads reject passwords made only of digits or only of letters, and
                     // any "|" or "=", which no password may hold (they would split the request).
@@ -119,20 +119,20 @@ namespace IxtaVel
                        "+-=\"|`/\\\\\\]\\[]{" + ConfigManager.MIN_PASSWORD_LENGTH + "," + ConfigManager.PASSWORD_LENGTH + "})$");
                     // Pattern checks run only when the length checks passed, so each error is
                     // shown once.
-                    if (!IsPasswardLengthDefered)
+                    if (!bPasswordRefused)
                     {
                         if (!regexNumberAlphabet.IsMatch(txtPwd.Password))
                         {
                             obj = new System.Windows.Controls.ValidationSummaryItem();
                             obj.Message = ConfigManager.dMsgMaster["NNSL9"];
                             this.vsPswdErrors.Errors.Add(obj);
-                            IsPasswardLengthDefered = true;
+                            bPasswordRefused = true;
                         }
                     }
                     // This needs at least one letter or digit among the allowed characters.
                     Regex regexValDigitAlpha = new Regex(@"^(?=.*[0-9a-zA-Z]+.*)[0-9a-zA-Z<>'`,._:;~!@#$%^&*()+-{}" +
                         "=\"|/\\\\\\]\\[]{" + ConfigManager.MIN_PASSWORD_LENGTH + "," + ConfigManager.PASSWORD_LENGTH + "}$");
-                    if (!IsPasswardLengthDefered)
+                    if (!bPasswordRefused)
                     {
                         if (!regexValDigitAlpha.IsMatch(txtPwd.Password))
                         {

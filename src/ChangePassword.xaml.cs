@@ -141,13 +141,13 @@ namespace IxtaVel
             _applicationName = applicationname;
             _FormName = formname;
             ProductXAPLoader.LoadProductXAP();
-            ProductXAPLoader.evtCompleteHandler += new ProductXAPLoader.DownloadCompled(ProductXAPLoader_DownloadCompled);
+            ProductXAPLoader.evtCompleteHandler += new ProductXAPLoader.DownloadCompleted(ProductXAPLoader_DownloadCompleted);
         }
 
         /// <summary>
-        /// ProductXAPLoader_DownloadCompled to check the Products download is complete
+        /// ProductXAPLoader_DownloadCompleted to check the Products download is complete
         /// </summary>
-        void ProductXAPLoader_DownloadCompled()
+        void ProductXAPLoader_DownloadCompleted()
         {
             EnableDisableControls(true);
             // Sends the stored preferences (operation "1", "130") before navigating to the loaded

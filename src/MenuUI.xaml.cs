@@ -20,7 +20,7 @@ namespace IxtaVel
         RadioButton prevSelectedMenu = null;
         private int _acceleration = 0;
         DispatcherTimer _thumbnailScrollTimer = new DispatcherTimer();
-        bool _thumbnailScrolltTimerStarted;
+        bool _thumbnailScrollTimerStarted;
         /// <summary>
         /// Builds a parent button for each menu whose product is always shown (0, 1, 6, 10) or is
         /// allowed for the user. It then fills the submenu strip with the children of menu "1".
@@ -232,11 +232,11 @@ namespace IxtaVel
                 Button btn = sender as Button;
                 _acceleration = 0;
                 _thumbnailScrollTimer.Stop();
-                _thumbnailScrolltTimerStarted = false;
+                _thumbnailScrollTimerStarted = false;
                 if (btn.Name == Next.Name) _acceleration = 7;
                 else if (btn.Name == Previous.Name) _acceleration = -7;
-                if (!_thumbnailScrolltTimerStarted) _thumbnailScrollTimer.Start();
-                _thumbnailScrolltTimerStarted = true;
+                if (!_thumbnailScrollTimerStarted) _thumbnailScrollTimer.Start();
+                _thumbnailScrollTimerStarted = true;
             }
             catch (Exception exp)
             {
@@ -250,7 +250,7 @@ namespace IxtaVel
             {
                 _acceleration = 0;
                 _thumbnailScrollTimer.Stop();
-                _thumbnailScrolltTimerStarted = false;
+                _thumbnailScrollTimerStarted = false;
             }
             catch (Exception exp)
             {
@@ -264,7 +264,7 @@ namespace IxtaVel
         private void Previous_Click(object sender, RoutedEventArgs e)
         {
             _thumbnailScrollTimer.Stop();
-            _thumbnailScrolltTimerStarted = false;
+            _thumbnailScrollTimerStarted = false;
             _acceleration = -500;
             thumbnailViewerScroller.ScrollToHorizontalOffset(thumbnailViewerScroller.HorizontalOffset + _acceleration);
 
@@ -273,7 +273,7 @@ namespace IxtaVel
         private void Next_Click(object sender, RoutedEventArgs e)
         {
             _thumbnailScrollTimer.Stop();
-            _thumbnailScrolltTimerStarted = false;
+            _thumbnailScrollTimerStarted = false;
             _acceleration = 500;
             thumbnailViewerScroller.ScrollToHorizontalOffset(thumbnailViewerScroller.HorizontalOffset + _acceleration);
         }

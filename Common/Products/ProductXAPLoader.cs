@@ -58,9 +58,9 @@ namespace IxtaVel.Common
     /// </summary>
     public static class ProductXAPLoader
     {
-        public delegate void DownloadCompled();
+        public delegate void DownloadCompleted();
         /// <summary>Raised on a later turn when every package asked for is loaded or has failed.</summary>
-        public static event DownloadCompled evtCompleteHandler;
+        public static event DownloadCompleted evtCompleteHandler;
 
         private static readonly Dictionary<string, List<Assembly>> dProductAssemblies = new Dictionary<string, List<Assembly>>();
         private static int iPending = 0;

@@ -29,7 +29,7 @@ namespace IxtaVel.BL
         /// <summary>
         /// Function to get Accepted or Rejected Notice
         /// </summary>
-        public void GetAccepetdNoticeStatus()
+        public void GetAcceptedNoticeStatus()
         {
             WCFClient objClient = new WCFClient();
 
