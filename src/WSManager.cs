@@ -149,7 +149,6 @@ namespace IxtaVel
 				else
 				{
 					sWS = workspace;
-                    workspace = 
                     workspace = User.UserId + User.GroupId + "/" + workspace;
 				}
 				// All panels and their tracking lists are cleared before the grid-line setting is
@@ -221,7 +220,7 @@ namespace IxtaVel
 		{
 		    // Removes only the layout file; its "_MWGL" grid-line file and any "selected" marker
 		    // stay in place.
-		    workspace = workspace = User.UserId + User.GroupId + "\\" + workspace;
+		    workspace = User.UserId + User.GroupId + "\\" + workspace;
 		    try
 		    {
 		        using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
@@ -266,7 +265,7 @@ namespace IxtaVel
 						else
 					       MELBERENMessageBox.Show("Error loading default workspace", "Default WorkSpace not found", C1MessageBoxButton.OK);
 					       };
-				string address = address = Application.Current.Host.Source.AbsoluteUri;
+				string address = Application.Current.Host.Source.AbsoluteUri;
 				// Assumes the application package is served from a ClientBin path; without it
 				// IndexOf returns -1, Substring throws, and the outer catch logs the error.
 				address = address.Substring(0,address.IndexOf("/ClientBin"));
@@ -329,11 +328,10 @@ namespace IxtaVel
 				if (WorkSpaceLoaded != null)
 					WorkSpaceLoaded.Invoke(null, null);
 				UIManager.RemoveAllUIContainer();
-				AddLOGO();
+				AddLogo();
 				UIFactoryObjects = menuitems;
-				foreach (var menu in menuitems)
+				foreach (var uifo in menuitems)
 				{
-					UIFactoryObject uifo = menu;
 					uifo.MenuItem.MenuHeader = ResourceManager.GetCultureSpecificValues(uifo.MenuItem.MenuHeader);
 					// A MenuId may carry a suffix after "@"; only the part before it picks the
 					// menu, while the full MenuItem is passed on.
@@ -366,8 +364,7 @@ namespace IxtaVel
 				// focused.
 				foreach (var uifo in menuitems.Where(a => a.IsSelected == true))
 				{
-					UIFactoryObject a = uifo;
-					UIManager.SetFocus(a.MenuItem);
+					UIManager.SetFocus(uifo.MenuItem);
 				}
 				
 				// A selected Market Watch gets focus last so it wins over other selected panels.
@@ -380,9 +377,9 @@ namespace IxtaVel
 				LogManager.WriteErrorLog(@"WSManager.cs", "InvokeFactoryObjects", ex);
 			}
 		}
-		private static void AddLOGO()
+		private static void AddLogo()
 		{
-			var dtLog = new MELBERENDockTabControl()
+			var dtLogo = new MELBERENDockTabControl()
 			{
 				DockWidth = 850,
 				DockHeight = 0,
@@ -393,13 +390,13 @@ namespace IxtaVel
 				IsHitTestVisible = false
 			};
 
-			var ftiLog = new MELBERENDockTabItem()
+			var ftiLogo = new MELBERENDockTabItem()
 			{
 				Content = new LogoClient()
 			};
-			dtLog.Items.Add(ftiLog);
-			UIManager.UIMainContainer.Items.Add(dtLog);
-			UIManager.UIContainerList.Add(dtLog);
+			dtLogo.Items.Add(ftiLogo);
+			UIManager.UIMainContainer.Items.Add(dtLogo);
+			UIManager.UIContainerList.Add(dtLogo);
 		}
 		/// <summary>
 		/// Compares the live panels with the last applied or saved list; on error it reports no
@@ -433,13 +430,13 @@ namespace IxtaVel
 				}
 				// Skips the Change Password panel (291), open while a password change asks this,
 				// and the Message Board (227), which SaveWorkSpace leaves out.
-				var eMB = menuitems.FirstOrDefault(a => a.MenuItem.MenuId == "291");
-				if (eMB != null)
+				var eCP = menuitems.FirstOrDefault(a => a.MenuItem.MenuId == "291");
+				if (eCP != null)
 				{
-					if (double.IsNaN(eMB.MenuItem.MenuHeight))
-						eMB.MenuItem.MenuHeight = 0;
+					if (double.IsNaN(eCP.MenuItem.MenuHeight))
+						eCP.MenuItem.MenuHeight = 0;
 
-					menuitems.Remove(eMB);
+					menuitems.Remove(eCP);
 				}
 				menuitems = menuitems.Where(a => a.MenuItem.MenuId != "227").ToList();//Message board..
 
