@@ -41,7 +41,7 @@ namespace IxtaVel
             timerStopSocket.Stop();
         }
         private System.Windows.Controls.ValidationSummaryItem obj;
-        private void AuthenticateUserPassword(object sender, AuthenticateUserPasswordCompletedEventArgs e)
+        private void objClient_AuthenticateUserPasswordCompleted(object sender, AuthenticateUserPasswordCompletedEventArgs e)
         {
             // Both the response string "true" and ResponseStatus must be set. A failed call shows
             // the failure message; any other ResponseString shows nothing.
@@ -144,8 +144,7 @@ namespace IxtaVel
                     // The server is asked only after every check on this side has passed.
                     if (this.vsPswdErrors.Errors.Count == 0)
                     {
-                        var inputValue = txtPwd.Password;
-                        AuthenticatePassword(inputValue);
+                        AuthenticatePassword(txtPwd.Password);
                     }
                 }
             }
@@ -155,15 +154,15 @@ namespace IxtaVel
             StringBuilder strbWebInputParameters = new StringBuilder();
             // Pipe-separated "key=value" pairs with numeric keys. The typed password is added
             // as-is; ValidationCheck has refused any "|" or "=" in it.
-            strbWebInputParameters.Append(67).Append("=").Append(User.UserId).Append("|");
-            strbWebInputParameters.Append(396).Append("=").Append(User.GroupId).Append("|");
-            strbWebInputParameters.Append(397).Append("=").Append(User.UserCode).Append("|");
-            strbWebInputParameters.Append(5015).Append("=").Append(User.SITemplateId).Append("|");
-            strbWebInputParameters.Append(68).Append("=").Append(typedPwd).Append("|");
+            strbWebInputParameters.Append((int)RequestHeader.ClientId).Append("=").Append(User.UserId).Append("|");
+            strbWebInputParameters.Append((int)RequestHeader.GroupId).Append("=").Append(User.GroupId).Append("|");
+            strbWebInputParameters.Append((int)RequestHeader.UserCode).Append("=").Append(User.UserCode).Append("|");
+            strbWebInputParameters.Append((int)RequestHeader.TemplateId).Append("=").Append(User.SITemplateId).Append("|");
+            strbWebInputParameters.Append((int)RequestHeader.Password).Append("=").Append(typedPwd).Append("|");
 
-            WCFClient nycWCF = new WCFClient();
-            nycWCF.AuthenticateUserPasswordCompleted += new EventHandler<AuthenticateUserPasswordCompletedEventArgs>(AuthenticateUserPassword);
-            nycWCF.AuthenticateUserPasswordAsync(strbWebInputParameters.ToString(), User.OCToken, User.OCTransactionId);
+            WCFClient objClient = new WCFClient();
+            objClient.AuthenticateUserPasswordCompleted += new EventHandler<AuthenticateUserPasswordCompletedEventArgs>(objClient_AuthenticateUserPasswordCompleted);
+            objClient.AuthenticateUserPasswordAsync(strbWebInputParameters.ToString(), User.OCToken, User.OCTransactionId);
         }
 
         private void C1Window_Closing(object sender, C1.Silverlight.CancelEventArgs e)
