@@ -49,8 +49,8 @@ namespace IxtaVel
                if(!App.Current.IsRunningOutOfBrowser)
                {
                     HtmlDocument doc = HtmlPage.Document;
-                    HtmlElement div = doc.GetElementById("RunningFlag");
-                    div.SetAttribute("value", "1");
+                    HtmlElement RunningFlag = doc.GetElementById("RunningFlag");
+                    RunningFlag.SetAttribute("value", "1");
                 }
                 if (!string.IsNullOrEmpty(ConfigManager.MAIN_PAGE_TITLE_SILVERLIGHT)) prdBrandNameWithVers.Text = ConfigManager.MAIN_PAGE_TITLE_SILVERLIGHT;
                 GetAddendums();
@@ -107,7 +107,7 @@ namespace IxtaVel
             {
                 // The ticker is found by its full type name, because it comes from a dynamically
                 // loaded package and its type is not referenced here.
-                int count = (LayoutRoot as Panel).Children.Where(a => a.GetType().ToString() == "IxtaVel.Trading.StockTickerControl").Count();
+                int count = LayoutRoot.Children.Where(a => a.GetType().ToString() == "IxtaVel.Trading.StockTickerControl").Count();
                 System.Windows.Controls.UserControl stockTickerControl;
 
                 if (count == 0)
@@ -124,7 +124,7 @@ namespace IxtaVel
                 }
                 else
                 {
-                    stockTickerControl = (LayoutRoot as Panel).Children.Where(a => a.GetType().ToString() == "IxtaVel.Trading.StockTickerControl").First() as System.Windows.Controls.UserControl;
+                    stockTickerControl = LayoutRoot.Children.Where(a => a.GetType().ToString() == "IxtaVel.Trading.StockTickerControl").First() as System.Windows.Controls.UserControl;
                     LayoutRoot.Children.Remove(stockTickerControl);
                     // A failure to reset the footer toggle is only logged, so the ticker stays
                     // removed.
@@ -232,10 +232,7 @@ namespace IxtaVel
             // "height=300,width=400".
             if (!string.IsNullOrEmpty(User.NoticePageStats.URL))
             {
-                string cconnotice = User.NoticePageStats.URL;
-                string connoticeheit = User.NoticePageStats.Height;
-                string connoticewidth = User.NoticePageStats.Width;
-                HtmlPage.Window.Navigate(new Uri(cconnotice), "_blank", "height=" + connoticeheit + ",width=" + connoticewidth);
+                HtmlPage.Window.Navigate(new Uri(User.NoticePageStats.URL), "_blank", "height=" + User.NoticePageStats.Height + ",width=" + User.NoticePageStats.Width);
             }
         }
 
@@ -255,11 +252,11 @@ namespace IxtaVel
                         DocumentIcon icon = pathListBox.SelectedItem as DocumentIcon;
                         if (icon != null)
                         {
-                            string uniqueId = (icon.IconText as FrameworkElement).Tag as string;
+                            string uniqueId = icon.IconText.Tag as string;
                             UIEntity uiEntity = UIManager.GetUIEntity(uniqueId);
                             if (uiEntity != null)
                             {
-                                (uiEntity.UIContainer as C1.Silverlight.C1TabControl).SelectedItem = uiEntity.UIControl;
+                                uiEntity.UIContainer.SelectedItem = uiEntity.UIControl;
                                 UIManager.ManageFocus(uiEntity);
                                 UIManager.SetFocus();
                             }

@@ -119,7 +119,7 @@ namespace IxtaVel
 
                             // Headers are numbered from 1 in list order, e.g. the third listed
                             // document becomes "3. " followed by its tab header.
-                            objMenu.MenuHeader = (i++).ToString() + ". " + (string)((objUIEntity.UIControl as MELBERENDockTabItem).Header);
+                            objMenu.MenuHeader = (i++).ToString() + ". " + (string)objUIEntity.UIControl.Header;
 
                             DocumentIcon objDocumentIcon = new DocumentIcon(objMenu);
 
@@ -174,13 +174,13 @@ namespace IxtaVel
                 if (result == MessageBoxResult.Yes)
                 {
                     bool blnHasWorkSpaceChanged = WSManager.HasWorkSpaceChanged();
-                    Boolean blnHasTag8OrTag13Updated = false;
+                    Boolean blnHasWorkItemsToSave = false;
                     // Any queued work item counts as unsaved work, as does a changed workspace.
                     if (WorkItemManager.LstOfWorkItemsToSave != null && WorkItemManager.LstOfWorkItemsToSave.Count > 0)
-                        blnHasTag8OrTag13Updated = true;
-                    if (blnHasWorkSpaceChanged || blnHasTag8OrTag13Updated)
+                        blnHasWorkItemsToSave = true;
+                    if (blnHasWorkSpaceChanged || blnHasWorkItemsToSave)
                     {
-                        SaveOnLogout objSaveOnLogout = new SaveOnLogout(blnHasWorkSpaceChanged, blnHasTag8OrTag13Updated);
+                        SaveOnLogout objSaveOnLogout = new SaveOnLogout(blnHasWorkSpaceChanged, blnHasWorkItemsToSave);
                         // The logout request is sent only after the save dialog closes, whichever
                         // way it closes.
                         objSaveOnLogout.Closed += new EventHandler(saveonlogout_Closed);
