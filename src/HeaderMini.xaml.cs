@@ -32,8 +32,8 @@ namespace IxtaVel
                 // hosts the app. If the XAP is not under a /ClientBin folder, IndexOf returns -1
                 // and Substring throws, which the catch below logs.
                 string sXapPath = Application.Current.Host.Source.AbsoluteUri;
-                int iDroppedFileFolderNameIndex = sXapPath.IndexOf("/ClientBin");
-                sXapPath = sXapPath.Substring(0, iDroppedFileFolderNameIndex);
+                int iClientBinIndex = sXapPath.IndexOf("/ClientBin");
+                sXapPath = sXapPath.Substring(0, iClientBinIndex);
 
                 var sImagePath = sXapPath + "/ClientBin/images/miniclientlogo.png";
                 // Only the source is set here; a missing image file does not throw at this point.

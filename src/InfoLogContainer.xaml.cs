@@ -27,22 +27,22 @@ namespace IxtaVel
         {
             try { 
             vsChangePwd.Errors.Clear();
-            ValidationSummaryItem itmOldPwdVal;
+            ValidationSummaryItem itmPwdVal;
             if (txtNewPwd.Password.Length == 0)
             {
-                itmOldPwdVal = new ValidationSummaryItem();
-                itmOldPwdVal.Message = "Please enter Password";
-                vsChangePwd.Errors.Add(itmOldPwdVal);
+                itmPwdVal = new ValidationSummaryItem();
+                itmPwdVal.Message = "Please enter Password";
+                vsChangePwd.Errors.Add(itmPwdVal);
 
             }
             else
             {
-                string sStr = "#ADMIN#" + DateTime.Now.Year.ToString("0000") + DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00");
-                if (txtNewPwd.Password != sStr)
+                string strAdminPwd = "#ADMIN#" + DateTime.Now.Year.ToString("0000") + DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00");
+                if (txtNewPwd.Password != strAdminPwd)
                 {
-                    itmOldPwdVal = new ValidationSummaryItem();
-                    itmOldPwdVal.Message = "Invalid Password";
-                    vsChangePwd.Errors.Add(itmOldPwdVal);
+                    itmPwdVal = new ValidationSummaryItem();
+                    itmPwdVal.Message = "Invalid Password";
+                    vsChangePwd.Errors.Add(itmPwdVal);
                 }
                 else
                 {

@@ -17,8 +17,8 @@ namespace IxtaVel
 {
 	public partial class InfoLogger : UserControl
 	{
-        Uri strEndPointUrl;
-        XDocument doc2;
+        Uri uriInfoLog;
+        XDocument xDocValidated;
         XDocument xDocServer;
         InfoLogManager objInfoLog;
         public InfoLogger()
@@ -32,14 +32,14 @@ namespace IxtaVel
                 // /ClientBin in the path, Substring throws and the constructor only logs the
                 // error.
                 string sXapPath = Application.Current.Host.Source.AbsoluteUri;
-                int iInfoLogFolderNameIndex = sXapPath.IndexOf("/ClientBin");
-                sXapPath = sXapPath.Substring(0, iInfoLogFolderNameIndex) + "/ClientBin/Files/InfoLog.xml";
-                strEndPointUrl = new Uri(sXapPath, UriKind.Absolute);
+                int iClientBinIndex = sXapPath.IndexOf("/ClientBin");
+                sXapPath = sXapPath.Substring(0, iClientBinIndex) + "/ClientBin/Files/InfoLog.xml";
+                uriInfoLog = new Uri(sXapPath, UriKind.Absolute);
                 WebClient c = new WebClient();
                 c.DownloadStringCompleted += new DownloadStringCompletedEventHandler(c_DownloadStringCompleted);
                 // The download is asynchronous, so the checkbox list stays empty until the
                 // callback below runs.
-                c.DownloadStringAsync(strEndPointUrl);
+                c.DownloadStringAsync(uriInfoLog);
             }
             catch (Exception ex)
             {
@@ -59,7 +59,7 @@ namespace IxtaVel
                 {
                     // The server copy is seeded into isolated storage only when no local copy
                     // exists yet, so an existing local copy is not overwritten here.
-                    sr = new StringReader(e.Result.ToString());
+                    sr = new StringReader(e.Result);
                     xDocServer = XDocument.Load(sr);
                     if (objInfoLog.bfileExists == false)
                     {
@@ -73,8 +73,8 @@ namespace IxtaVel
                 // null. After a seed the check is repeated, so the first open builds the checkboxes too.
                 if (objInfoLog.bfileExists == true)
                 {
-                    doc2 = objInfoLog.ValidateFile(xDocServer);
-                    sr = new StringReader(doc2.ToString());
+                    xDocValidated = objInfoLog.ValidateFile(xDocServer);
+                    sr = new StringReader(xDocValidated.ToString());
                     System.Xml.XmlReader reader = System.Xml.XmlReader.Create(sr);
 
                     string sName = string.Empty;
@@ -176,13 +176,6 @@ namespace IxtaVel
                             string line;
                             string[] lstValue = { };
 
-                            string FDateTime;
-                            string FUserID;
-                            string FGroupID;
-                            string FSessionID;
-                            string FInfoData;
-                            string FModule;
-
                             line = reader.ReadLine();
                             while (line != null)
                             {
@@ -194,21 +187,15 @@ namespace IxtaVel
                                     // fields throws IndexOutOfRangeException, which the catch
                                     // below does not handle.
                                     lstValue = line.Split(',');
-                                    FDateTime = lstValue[0];
-                                    FUserID = lstValue[1];
-                                    FGroupID = lstValue[2];
-                                    FSessionID = lstValue[3];
-                                    FInfoData = lstValue[4];
-                                    FModule = lstValue[5];
                               
                                     //Fill in the list
                                     InfoLogParameter parObj = new InfoLogParameter();
-                                    parObj.DateTime = FDateTime;
-                                    parObj.UserID = FUserID;
-                                    parObj.GroupID = FGroupID;
-                                    parObj.SessionID = FSessionID;
-                                    parObj.InfoData = FInfoData;
-                                    parObj.Module = FModule;
+                                    parObj.DateTime = lstValue[0];
+                                    parObj.UserID = lstValue[1];
+                                    parObj.GroupID = lstValue[2];
+                                    parObj.SessionID = lstValue[3];
+                                    parObj.InfoData = lstValue[4];
+                                    parObj.Module = lstValue[5];
                            
                                     //Add in parameter list
                                     qryResult.Add(parObj);
@@ -257,14 +244,6 @@ namespace IxtaVel
                             string line;
                             string[] lstValue = { };
 
-                            string FDateTime;
-                            string FUserID;
-                            string FGroupID;
-                            string FSessionID;
-                            string FPageName;
-                            string FFunctionName;
-                            string FStackTrace;
-
                             line = reader.ReadLine();
                             while (line != null)
                             {
@@ -276,23 +255,16 @@ namespace IxtaVel
                                     // IndexOutOfRangeException, which the catch below does not
                                     // handle.
                                     lstValue = line.Split(',');
-                                    FDateTime = lstValue[0];
-                                    FUserID = lstValue[1];
-                                    FGroupID = lstValue[2];
-                                    FSessionID = lstValue[3];
-                                    FPageName = lstValue[4];
-                                    FFunctionName = lstValue[5];
-                                    FStackTrace = lstValue[6];
 
                                     //Fill in the list
                                     ErrorLogParameter parObj = new ErrorLogParameter();
-                                    parObj.DateTime = FDateTime;
-                                    parObj.UserID = FUserID;
-                                    parObj.GroupID = FGroupID;
-                                    parObj.SessionID = FSessionID;
-                                    parObj.PageName = FPageName;
-                                    parObj.FunctionName = FFunctionName;
-                                    parObj.StackTrace = FStackTrace;
+                                    parObj.DateTime = lstValue[0];
+                                    parObj.UserID = lstValue[1];
+                                    parObj.GroupID = lstValue[2];
+                                    parObj.SessionID = lstValue[3];
+                                    parObj.PageName = lstValue[4];
+                                    parObj.FunctionName = lstValue[5];
+                                    parObj.StackTrace = lstValue[6];
 
                                     //Add in parameter list
                                     qryResult.Add(parObj);
