@@ -104,30 +104,30 @@ namespace IxtaVel
 
         public void GetDetailsFrmStorage()
         {
-            String strUsrName = String.Empty;
-            String strGrpName = String.Empty;
+            String strUserId = String.Empty;
+            String strGroupId = String.Empty;
             // The stored text is either "user,group" or just "user". For example, "abc,g1" gives
             // user "abc" and group "g1". Text after a second comma is ignored.
             if (ISManager<String>.Retrieve(strFileName) != null && ISManager<String>.Retrieve(strFileName).IndexOf(',') != -1)
             {
-                strUsrName = ISManager<String>.Retrieve(strFileName).Split(Convert.ToChar(","))[0];
-                strGrpName = ISManager<String>.Retrieve(strFileName).Split(Convert.ToChar(","))[1];
+                strUserId = ISManager<String>.Retrieve(strFileName).Split(',')[0];
+                strGroupId = ISManager<String>.Retrieve(strFileName).Split(',')[1];
             }
             else
             {
                 // With no comma, the whole stored value is the user id. A null result leaves both
                 // ids untouched.
-                strUsrName = ISManager<String>.Retrieve(strFileName);
+                strUserId = ISManager<String>.Retrieve(strFileName);
             }
 
-            if (strUsrName != null && strUsrName.Length > 0)
+            if (strUserId != null && strUserId.Length > 0)
             {
-                objLogin.UserId = strUsrName;
+                objLogin.UserId = strUserId;
             }
 
-            if (strGrpName != null && strGrpName.Length > 0)
+            if (strGroupId != null && strGroupId.Length > 0)
             {
-                objLogin.GroupId = strGrpName;
+                objLogin.GroupId = strGroupId;
             }
 
         }
@@ -174,7 +174,7 @@ namespace IxtaVel
         /// <summary>
         /// Sets the Product Code for Service Request
         /// </summary>
-        private int SetProductCode()
+        private int GetProductCode()
         {
             // Always returns 7. The try block cannot reach its catch.
             int ProductCode = 0;
@@ -184,7 +184,7 @@ namespace IxtaVel
             }
             catch (Exception ex)
             {
-                LogManager.WriteErrorLog("Login.cs", "SetProductCode", ex);
+                LogManager.WriteErrorLog("Login.cs", "GetProductCode", ex);
             }
             return ProductCode;
         }
@@ -200,7 +200,7 @@ namespace IxtaVel
                 // Subscribes once per request. The handler removes itself on entry, so each
                 // response is handled once.
                 objLogin.evSendLoginRequest += new ClientLogin.SendLoginRequest(objLogin_evSendLoginRequest);
-                objLogin.ValidateLogin(false, true, SetProductCode(),false,false);
+                objLogin.ValidateLogin(false, true, GetProductCode(),false,false);
             }
             catch (Exception ex)
             {
@@ -210,12 +210,12 @@ namespace IxtaVel
 
 
 
-        private DispatcherTimer sleepThread;
-        private void sleepThread_Tick(object sender, EventArgs e)
+        private DispatcherTimer logoutTimer;
+        private void logoutTimer_Tick(object sender, EventArgs e)
         {
             // Stops the timer first so the one-second tick does not repeat. The message-box
             // callback also calls this method, with null arguments.
-            if (sleepThread != null) sleepThread.Stop();
+            if (logoutTimer != null) logoutTimer.Stop();
             WorkItemManager.IsUserLoggingOut = true;
             HandleLogoutReq();
         }
@@ -280,15 +280,15 @@ namespace IxtaVel
                     User.LoginThruODIN = true;
                     // The callback logs out unless the timer has already ticked and done so.
                     MELBERENMessageBox.Show("Password Changed Successfully", "Password Changed",
-                        new Action<MessageBoxResult>(res => { if (sleepThread == null || sleepThread.IsEnabled) sleepThread_Tick(null, null); }));
+                        new Action<MessageBoxResult>(res => { if (logoutTimer == null || logoutTimer.IsEnabled) logoutTimer_Tick(null, null); }));
                     // The timer starts only when the workspace is unchanged. Otherwise, logout
                     // waits for the message-box callback.
                     if (!WSManager.HasWorkSpaceChanged())
                     {
-                        sleepThread = new DispatcherTimer();
-                        sleepThread.Interval = new TimeSpan(0, 0, 0, 1);
-                        sleepThread.Tick += new EventHandler(sleepThread_Tick);
-                        sleepThread.Start();
+                        logoutTimer = new DispatcherTimer();
+                        logoutTimer.Interval = new TimeSpan(0, 0, 0, 1);
+                        logoutTimer.Tick += new EventHandler(logoutTimer_Tick);
+                        logoutTimer.Start();
                     }
                 }
                 else if (User.AuthCode == "10052")
@@ -296,7 +296,7 @@ namespace IxtaVel
                     User.LoginThruODIN = true;
                     MELBERENMessageBox.Show("Error while Changing the password", "Error");
                 }
-                else if (User.AuthCode != "10000")
+                else if (User.AuthCode != ClientLogin.LOGIN_SUCCESS)
                 {                    
                     MELBERENMessageBox.Show(User.AuthMsg, "Error");                   
                 }
@@ -392,7 +392,7 @@ namespace IxtaVel
                 {
                     EnableDisableControls(false);
                     this.objLogin.evSendLoginRequest += new ClientLogin.SendLoginRequest(objLogin_evSendLoginRequest);
-                    this.objLogin.ValidateLogin(true, false, SetProductCode(),false,false);
+                    this.objLogin.ValidateLogin(true, false, GetProductCode(),false,false);
                 }
                 else
                 {
@@ -482,8 +482,7 @@ namespace IxtaVel
         {
             // All three password boxes share this handler. A sender that is not a PasswordBox sets
             // the field to null.
-            PasswordBox passwordBox = sender as PasswordBox;
-            focussedPasswordBox = passwordBox;
+            focussedPasswordBox = sender as PasswordBox;
         }
 
         private void LoginUser()
@@ -566,7 +565,7 @@ namespace IxtaVel
             }
         }
 
-        void Login_Unloaded(object sender, RoutedEventArgs e)
+        void ChangePassword_Unloaded(object sender, RoutedEventArgs e)
         {
         }
 

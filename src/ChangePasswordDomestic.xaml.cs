@@ -88,10 +88,10 @@ namespace IxtaVel
             // The handler is added on every click and removed as its first step, so a click whose
             // request never raises the event leaves it attached and a later event fires it twice.
             objLogin.evSendLoginRequest += new ClientLogin.SendLoginRequest(objLogin_evSendLoginRequest);
-            objLogin.ValidateLogin(false, true, SetProductCode(), false, false);
+            objLogin.ValidateLogin(false, true, GetProductCode(), false, false);
         }
 
-        private int SetProductCode()
+        private int GetProductCode()
         {
             int iProdCode = 0;
             try
@@ -101,7 +101,7 @@ namespace IxtaVel
             }
             catch (Exception ex)
             {
-                LogManager.WriteErrorLog("Login.cs", "SetProductCode", ex);
+                LogManager.WriteErrorLog("Login.cs", "GetProductCode", ex);
             }
             return iProdCode;
         }
@@ -136,7 +136,7 @@ namespace IxtaVel
                             User.LoginThruODIN = true;
                             FTSLMessageBox.Show("Error while Changing the password", "Error");
                     }
-                    else if (User.AuthCode != "10000")
+                    else if (User.AuthCode != ClientLogin.LOGIN_SUCCESS)
                         FTSLMessageBox.Show(User.AuthMsg, "Error");
                 }
             }
@@ -149,8 +149,7 @@ namespace IxtaVel
 
         private void txtNewPassword_GotFocus(object sender, RoutedEventArgs e)
         {
-            PasswordBox pwdBox = sender as PasswordBox;
-            this.focussedPasswordBox = pwdBox;
+            this.focussedPasswordBox = sender as PasswordBox;
             // The strength meter shows only for the new-password box; pushing the binding at once
             // lets the meter reflect a password typed before focus left.
             if ((sender as PasswordBox).Name.Equals("txtNewPassword") && ConfigManager.PWD_STRENGTH.Equals("ON"))
@@ -214,12 +213,12 @@ namespace IxtaVel
         /// </summary>
         private void KeyPad_Click(object sender, LoadXapCompletedEventArgs e)
         {
-            String controlName = e.UserState as string;
+            String strKey = e.UserState as string;
             // With a limit of 8, a ninth digit is ignored.
-            if (controlName.Length == 1)
+            if (strKey.Length == 1)
             {
                 if (focussedPasswordBox.Password.Length < Convert.ToInt32(ConfigManager.PASSWORD_LENGTH))
-                    focussedPasswordBox.Password += controlName.ToString();
+                    focussedPasswordBox.Password += strKey;
             }
             else
             {
