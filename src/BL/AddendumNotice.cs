@@ -81,25 +81,18 @@ namespace IxtaVel.BL
             SLDataTable acceptedNotices = objAcceptedStatusArgs.Result.ResponseSLDataSet.Tables["0"];
             if (acceptedNotices.Rows.Count > 0)
             {
-                var linqRow = acceptedNotices.Rows["0"];
-
-                string noticeIdList = linqRow["Notice ID List"].ToString();
-                // Arrays are sized from the ID list, but each is then replaced by its own Split
-                // result, so the three lists can differ in length if the server's lists do.
-                int itemCount = noticeIdList.Split('|').Length;
-                string[] NoticeNo = new string[itemCount];
-                string[] id = new string[itemCount];
-                string[] NoticeTitle = new string[itemCount];
+                var objRow = acceptedNotices.Rows["0"];
 
                 // Each column holds pipe-separated values in matching order; for "1|2|3" Split
-                // gives three items, and an empty column still gives one empty item.
-                NoticeNo = linqRow["Notice List"].ToString().Split('|');
-                id = linqRow["Notice ID List"].ToString().Split('|');
-                NoticeTitle = linqRow["Notice Title List"].ToString().Split('|');
+                // gives three items, and an empty column still gives one empty item. Each list is
+                // split on its own, so the three can differ in length if the server's lists do.
+                string[] arrNotices = objRow["Notice List"].Split('|');
+                string[] arrNoticeIds = objRow["Notice ID List"].Split('|');
+                string[] arrNoticeTitles = objRow["Notice Title List"].Split('|');
 
-                noticeAcceptedResponse.BindableDataSources.Add("Notice List", NoticeNo);
-                noticeAcceptedResponse.BindableDataSources.Add("Notice ID List", id);
-                noticeAcceptedResponse.BindableDataSources.Add("Notice Title List", NoticeTitle);
+                noticeAcceptedResponse.BindableDataSources.Add("Notice List", arrNotices);
+                noticeAcceptedResponse.BindableDataSources.Add("Notice ID List", arrNoticeIds);
+                noticeAcceptedResponse.BindableDataSources.Add("Notice Title List", arrNoticeTitles);
                 // Status is copied only inside the row branch, so an empty table leaves it unset.
                 noticeAcceptedResponse.ResponseStatus = objAcceptedStatusArgs.Result.ResponseStatus;
             }
@@ -140,10 +133,10 @@ namespace IxtaVel.BL
         void bgwSaveNotice_DoWork(object sender, DoWorkEventArgs e)
         {
             // Only ResponseStatus is passed on; the save reply carries no data for the caller.
-            LanteTorWCF.SaveNoticeStatusDetailsCompletedEventArgs objCirAllocationArgs = e.Argument as LanteTorWCF.SaveNoticeStatusDetailsCompletedEventArgs;
+            LanteTorWCF.SaveNoticeStatusDetailsCompletedEventArgs objSaveNoticeArgs = e.Argument as LanteTorWCF.SaveNoticeStatusDetailsCompletedEventArgs;
             AddendumNoticeEventArgs saveNoticeResponse = new AddendumNoticeEventArgs();
             e.Result = saveNoticeResponse;
-            saveNoticeResponse.ResponseStatus = objCirAllocationArgs.Result.ResponseStatus;
+            saveNoticeResponse.ResponseStatus = objSaveNoticeArgs.Result.ResponseStatus;
         }
 
         #region Helper Functions

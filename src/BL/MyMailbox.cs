@@ -86,22 +86,22 @@ namespace IxtaVel.BL
 
             // A cast failure gives null here. The next line would then throw inside DoWork, and
             // the exception would surface in RunWorkerCompleted's e.Error.
-            GetClientInboxDetailsCompletedEventArgs objClientInboxVM = e.Argument as GetClientInboxDetailsCompletedEventArgs;
+            GetClientInboxDetailsCompletedEventArgs objInboxArgs = e.Argument as GetClientInboxDetailsCompletedEventArgs;
 
             // Session validation runs only for a call that did not fail, whose Result can be read.
-            if (objClientInboxVM.Error == null)
-                CommonMethods.ValidateSession(objClientInboxVM.Result);
-            if (objClientInboxVM.Error == null && objClientInboxVM.Result != null && objClientInboxVM.Result.ResponseStatus)
+            if (objInboxArgs.Error == null)
+                CommonMethods.ValidateSession(objInboxArgs.Result);
+            if (objInboxArgs.Error == null && objInboxArgs.Result != null && objInboxArgs.Result.ResponseStatus)
             {
-                SLDataSet objDs = objClientInboxVM.Result.ResponseSLDataSet;
+                SLDataSet objDs = objInboxArgs.Result.ResponseSLDataSet;
                 GridDataTable objGridData = GridDataTable.GenerateGridDataTable(objDs, false);
                 if (objGridData != null)
                 {
                     // An empty ResponseString leaves UnReadCount at its default. A non-numeric
                     // string makes Convert.ToInt32 throw a FormatException.
-                    if (!string.IsNullOrEmpty(objClientInboxVM.Result.ResponseString))
+                    if (!string.IsNullOrEmpty(objInboxArgs.Result.ResponseString))
                     {
-                        clientInboxResponse.UnReadCount = Convert.ToInt32(objClientInboxVM.Result.ResponseString);
+                        clientInboxResponse.UnReadCount = Convert.ToInt32(objInboxArgs.Result.ResponseString);
                     }
                     // The grid rows are exposed under the key "TBData". Bound views look up that
                     // exact key.
@@ -151,13 +151,13 @@ namespace IxtaVel.BL
             MyMailboxEventArgs masterCategoryResponse = new MyMailboxEventArgs();
             e.Result = masterCategoryResponse;
 
-            GetSubjectCategoryCompletedEventArgs objClientInboxVM = e.Argument as GetSubjectCategoryCompletedEventArgs;
+            GetSubjectCategoryCompletedEventArgs objCategoryArgs = e.Argument as GetSubjectCategoryCompletedEventArgs;
 
-            if (objClientInboxVM.Error == null)
-                CommonMethods.ValidateSession(objClientInboxVM.Result);
-            if (objClientInboxVM.Error == null && objClientInboxVM.Result != null && objClientInboxVM.Result.ResponseStatus)
+            if (objCategoryArgs.Error == null)
+                CommonMethods.ValidateSession(objCategoryArgs.Result);
+            if (objCategoryArgs.Error == null && objCategoryArgs.Result != null && objCategoryArgs.Result.ResponseStatus)
             {
-                SLDataSet objDs = objClientInboxVM.Result.ResponseSLDataSet;
+                SLDataSet objDs = objCategoryArgs.Result.ResponseSLDataSet;
                 GridDataTable objGridData = GridDataTable.GenerateGridDataTable(objDs, false);
                 // This path has no null check on objGridData, unlike the inbox path. A null grid
                 // table makes this line throw.
@@ -209,13 +209,13 @@ namespace IxtaVel.BL
             MyMailboxEventArgs sendMailResponse = new MyMailboxEventArgs();
             e.Result = sendMailResponse;
 
-            InsertClientMailsCompletedEventArgs objClientInboxVM = e.Argument as InsertClientMailsCompletedEventArgs;
+            InsertClientMailsCompletedEventArgs objSendMailArgs = e.Argument as InsertClientMailsCompletedEventArgs;
 
             // A faulted call leaves the default ResponseStatus, false; its Result is not read.
-            if (objClientInboxVM.Error == null)
+            if (objSendMailArgs.Error == null)
             {
-                CommonMethods.ValidateSession(objClientInboxVM.Result);
-                sendMailResponse.ResponseStatus = objClientInboxVM.Result.ResponseStatus;
+                CommonMethods.ValidateSession(objSendMailArgs.Result);
+                sendMailResponse.ResponseStatus = objSendMailArgs.Result.ResponseStatus;
             }
         }
 

@@ -120,25 +120,21 @@ namespace IxtaVel.BL
 
         private bool IsMenuExcluded(string strMenuId)
         {
-            StringBuilder menuSb = new StringBuilder();
-
-            menuSb.Append("1001$1002$1005$1006$1007$1008");
-
-            return menuSb.ToString().Split('$').Contains(strMenuId);
+            return "1001$1002$1005$1006$1007$1008".Split('$').Contains(strMenuId);
         }
 
         public void OpenParentMenu(string strMenuId, string strBrowser, double dHeight, double dWidth)
         {
             // strBrowser holds "mode|url"; parsing ignores case and throws on an unknown mode.
-            BrowserMode connectionMode = (BrowserMode)System.Enum.Parse(typeof(BrowserMode), strBrowser.Split(Convert.ToChar("|"))[0], true);
-            if (connectionMode == BrowserMode.Internal)
+            BrowserMode openMode = (BrowserMode)System.Enum.Parse(typeof(BrowserMode), strBrowser.Split('|')[0], true);
+            if (openMode == BrowserMode.Internal)
             {
                 MenuManager.InvokeParentMenuInBrowser(strMenuId);
             }
-            else if (connectionMode == BrowserMode.HTML)
+            else if (openMode == BrowserMode.HTML)
             {
                 // HTML mode needs a URL after '|', or this indexing throws.
-                string url = strBrowser.Split(Convert.ToChar("|"))[1];
+                string url = strBrowser.Split('|')[1];
                 MenuManager.InvokeThirdPartyMenu(url, "hMain", dWidth, dHeight);
             }
             else

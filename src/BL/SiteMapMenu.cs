@@ -97,16 +97,16 @@ namespace IxtaVel.BL
         {
             // Browser has the form "MODE" or "MODE|url", and the mode is read without regard to
             // case. An unknown mode makes Enum.Parse throw, and a null Browser throws as well.
-            BrowserMode OpenMode = (BrowserMode)Enum.Parse(typeof(BrowserMode), strBrowser.Split(Convert.ToChar("|"))[0], true);
-            if (OpenMode == BrowserMode.INTERNAL)
+            BrowserMode openMode = (BrowserMode)Enum.Parse(typeof(BrowserMode), strBrowser.Split('|')[0], true);
+            if (openMode == BrowserMode.INTERNAL)
             {
                 MenuManager.InvokeParentMenuInBrowser(strMenuId);
             }
-            else if (OpenMode == BrowserMode.THIRDPARTY)
+            else if (openMode == BrowserMode.THIRDPARTY)
             {
                 // For THIRDPARTY the URL must follow the "|", otherwise indexing [1] throws.
-                string _strUrl = strBrowser.Split(Convert.ToChar("|"))[1];
-                MenuManager.InvokeThirdPartyMenu(_strUrl, "hMain", dWidth, dHeight);
+                string strUrl = strBrowser.Split('|')[1];
+                MenuManager.InvokeThirdPartyMenu(strUrl, "hMain", dWidth, dHeight);
             }
             else
             {
