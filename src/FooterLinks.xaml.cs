@@ -87,9 +87,9 @@ namespace IxtaVel
 
             try
             {
-                // If the call failed, reading e.Result throws, so the cast and the event are
+                // If the call failed, reading e.Result throws, so the assignment and the event are
                 // skipped and the error is only logged.
-                dsSLLinks = (SLDataSet)e.Result.ResponseSLDataSet;
+                dsSLLinks = e.Result.ResponseSLDataSet;
                 if (evtLinksLoaded != null)
                     evtLinksLoaded();
             }
@@ -129,13 +129,12 @@ namespace IxtaVel
                     string sNavigateURL = Convert.ToString(dataRow["sNavigateURL"]);
                     string sPopupParams = Convert.ToString(dataRow["sPopupParams"]); 
                     string sHeader = ResourceManager.GetCultureSpecificValues(Convert.ToString(dataRow["sDisplayName"]));
-                    string sHeader1 = sHeader;
                     hylLink.Content = sHeader;
                     hylLink.Click += new System.Windows.RoutedEventHandler(hylLink_Click);
 
                     // Tag layout read by hylLink_Click: [0] URL, [1] stripped header, [2] popup
                     // parameters, [3] display header.
-                    string[] args = new string[] { sNavigateURL, RemoveSpecialCharacters(sHeader), sPopupParams ,sHeader1};
+                    string[] args = new string[] { sNavigateURL, RemoveSpecialCharacters(sHeader), sPopupParams ,sHeader};
                     hylLink.Tag = args;
 
                     // This row's URL and header are saved in application settings so the reader
@@ -144,7 +143,7 @@ namespace IxtaVel
                     {
                         IsolatedStorageSettings appSettings = IsolatedStorageSettings.ApplicationSettings;
                         appSettings["RSSUrl"] = sNavigateURL;
-                        appSettings["RSSHeader"] = sHeader1;
+                        appSettings["RSSHeader"] = sHeader;
                     }
                     else if (Convert.ToString(dataRow["sDisplayName"]) == "Chat")
                     {

@@ -525,11 +525,11 @@ namespace IxtaVel
                     // Get a stream to which the file should be written.
                     using (Stream myStream = dlg.OpenFile())
                     {
-                        DataContractSerializer gridserial = new DataContractSerializer(objUIFactoryInfo.GetType());
+                        DataContractSerializer serWriteInfo = new DataContractSerializer(objUIFactoryInfo.GetType());
                         // The writer is flushed but not disposed. Flush has to come before the
                         // stream closes, or the XML stays in the writer's buffer.
                         XmlWriter writer = XmlWriter.Create(myStream, null);
-                        gridserial.WriteObject(writer, objUIFactoryInfo);
+                        serWriteInfo.WriteObject(writer, objUIFactoryInfo);
                         writer.Flush();
                     }
                 }
@@ -564,13 +564,13 @@ namespace IxtaVel
                         try
                         {
                             lstDesktopSettings = new List<UIFactoryObject>();
-                            DataContractSerializer serWriteInfo = new DataContractSerializer(lstDesktopSettings.GetType());
+                            DataContractSerializer serReadInfo = new DataContractSerializer(lstDesktopSettings.GetType());
 
                             XmlReader reader = XmlReader.Create(stream);
                             // A wrong root type makes the as-cast give null, and the Where then
                             // throws. The inner catch swallows that, leaving the list null and the
                             // invalid-format message to report it.
-                            lstDesktopSettings = serWriteInfo.ReadObject(reader) as List<UIFactoryObject>;
+                            lstDesktopSettings = serReadInfo.ReadObject(reader) as List<UIFactoryObject>;
                             lstDesktopSettings = lstDesktopSettings.Where(m => m.MenuItem.MenuId != "227").ToList();
                         }
                         catch
@@ -635,8 +635,8 @@ namespace IxtaVel
                 LanteTorAllied chat = new LanteTorAllied(chatBaseUrl);
                 chat.Header = "Chat";
                 Grid objRootContainer = Application.Current.RootVisual as Grid;
-                ((FrameworkElement)chat).Height = 500;
-                ((FrameworkElement)chat).Width = 500;
+                chat.Height = 500;
+                chat.Width = 500;
                 chat.Position(Anchor.Center, objRootContainer, Anchor.Center);
                 chat.ShowModal();
             }
@@ -660,8 +660,8 @@ namespace IxtaVel
                     LanteTorAllied rssReader = new LanteTorAllied(sUrl);
                     rssReader.Header = sHeader;
                     Grid objRootContainer = Application.Current.RootVisual as Grid;
-                    ((FrameworkElement)rssReader).Height = 420;
-                    ((FrameworkElement)rssReader).Width = 850;
+                    rssReader.Height = 420;
+                    rssReader.Width = 850;
                     rssReader.Position(Anchor.Center, objRootContainer, Anchor.Center);
                     rssReader.ShowModal();
                 }

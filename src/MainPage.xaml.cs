@@ -128,10 +128,10 @@ namespace IxtaVel
 
             if (!string.IsNullOrEmpty(sMenuKeys))
             {
-                string[] sMenuGridKeys = sMenuKeys.Split(Convert.ToChar("$"));
+                string[] sMenuGridKeys = sMenuKeys.Split('$');
                 // A segment without ':' throws IndexOutOfRange, and a repeated key throws on
                 // ToDictionary.
-                menuKeys = sMenuGridKeys.ToDictionary(sKey => sKey.Split(Convert.ToChar(":"))[0], sElement => sElement.Split(Convert.ToChar(":"))[1]);
+                menuKeys = sMenuGridKeys.ToDictionary(sKey => sKey.Split(':')[0], sElement => sElement.Split(':')[1]);
             }
 
             return menuKeys;
@@ -147,7 +147,7 @@ namespace IxtaVel
 
             try
             {
-                details.Append("5015=" + User.SITemplateId + "|");
+                details.Append(((int)RequestHeader.TemplateId) + "=" + User.SITemplateId + "|");
 
                 details.Append("4=" + User.OCToken + "|");
 
@@ -155,7 +155,7 @@ namespace IxtaVel
 
                 details.Append("|");
 
-                details.Append("397=" + strUserCode);
+                details.Append(((int)RequestHeader.UserCode) + "=" + strUserCode);
 
                 details.Append("|");
 

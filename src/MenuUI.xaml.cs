@@ -45,7 +45,7 @@ namespace IxtaVel
                         {
                             inValid = false;
                         }
-                        else if (User.AllowedProductsList.ContainsKey(objMenu.ProductID.ToString()))
+                        else if (User.AllowedProductsList.ContainsKey(objMenu.ProductID))
                         {
                             inValid = false;
                         }
@@ -151,7 +151,7 @@ namespace IxtaVel
                     {
                         string browserAndId = (string)pMenu.Content;
 
-                        BrowserMode browser = (BrowserMode)Enum.Parse(typeof(BrowserMode), browserAndId.Split(Convert.ToChar("|"))[0], true);
+                        BrowserMode browser = (BrowserMode)Enum.Parse(typeof(BrowserMode), browserAndId.Split('|')[0], true);
                         if (browser == BrowserMode.M1)
                             MenuManager.InvokeParentMenuInBrowser(pMenu.Tag.ToString());
                         else if (browser == BrowserMode.M2)
@@ -159,7 +159,7 @@ namespace IxtaVel
                             Menu tmpMenu = pMenu.DataContext as Menu;
                             // In mode M2, the content reads like "M2|file.html", and the part
                             // after '|' is the page to open.
-                            string newHTMLFileName = browserAndId.Split(Convert.ToChar("|"))[1];
+                            string newHTMLFileName = browserAndId.Split('|')[1];
                             MenuManager.InvokeThirdPartyMenu(newHTMLFileName, "hMain", tmpMenu.MenuWidth, tmpMenu.MenuHeight);
                         }
                         else
@@ -184,14 +184,14 @@ namespace IxtaVel
                 Button menu = sender as Button;
                 string browserAndId = (string)menu.Content;
 
-                BrowserMode browser = (BrowserMode)Enum.Parse(typeof(BrowserMode), browserAndId.Split(Convert.ToChar("|"))[0], true);
+                BrowserMode browser = (BrowserMode)Enum.Parse(typeof(BrowserMode), browserAndId.Split('|')[0], true);
                 if (browser == BrowserMode.M1)
                 {
                     MenuManager.InvokeParentMenuInBrowser(menu.Tag.ToString());
                 }
                 else if (browser == BrowserMode.M2)
                 {
-                    string newHTMLFileName = browserAndId.Split(Convert.ToChar("|"))[1];
+                    string newHTMLFileName = browserAndId.Split('|')[1];
                     Menu tmpMenu = menu.DataContext as Menu;
                     MenuManager.InvokeThirdPartyMenu(newHTMLFileName, "hMain", tmpMenu.MenuWidth, tmpMenu.MenuHeight);
                 }
@@ -287,7 +287,7 @@ namespace IxtaVel
         {
             if (objSubMenu.MenuHeader == "MF" || objSubMenu.MenuHeader == "IPO")
             {
-                if (User.AllowedProductsList.ContainsKey(objSubMenu.ProductID.ToString()))
+                if (User.AllowedProductsList.ContainsKey(objSubMenu.ProductID))
                     return true;
                 else
                     return false;

@@ -76,8 +76,6 @@ namespace IxtaVel
         {
             try
             {
-                string strMsg = objUserSettings.ResponseMsg.Trim();
-
                 lblResponseMsg.Content = objUserSettings.ResponseMsg.Trim();
                 // After a save the settings are checked again, then the combo box and form details
                 // are reset.

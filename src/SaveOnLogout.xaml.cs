@@ -283,15 +283,13 @@ namespace IxtaVel
                 this.DialogResult = MessageBoxResult.OK;
         }
 
-        private void tboxWorkSpaceName_TextChanged(object sender, TextChangedEventArgs e)
+        private void tboxName_TextChanged(object sender, TextChangedEventArgs e)
         {
             TextBox tbText = sender as TextBox;
 
-            string str = tbText.Text.ToUpper();
-
             // Setting Text raises TextChanged again. The second pass finds the text already upper
             // case, so the recursion stops there.
-            tbText.Text = str;
+            tbText.Text = tbText.Text.ToUpper();
             // Moves the caret to the end, because replacing Text would otherwise reset it to the
             // start.
             tbText.SelectionStart = tbText.Text.Length;

@@ -30,11 +30,11 @@ namespace IxtaVel{
          get { return _sName; }
           set { _sName = value; }
       }
-      private bool _bIsChecked;
+      private bool _bIsSelected;
       public bool IsSelected
       {
-          get { return _bIsChecked;}
-          set { _bIsChecked = value;}
+          get { return _bIsSelected;}
+          set { _bIsSelected = value;}
       }
       private int _iMaxLength;
       public int MaxLength

@@ -60,8 +60,8 @@ namespace IxtaVel
             if (!string.IsNullOrEmpty(ConfigManager.MAIN_PAGE_TITLE_SILVERLIGHT))
                 prdBrandNameWithVers.Text = ConfigManager.MAIN_PAGE_TITLE_SILVERLIGHT;
 
-            // Pipe characters are removed from the product name, for example "Net|Net" becomes
-            // "LanteTor".
+            // Pipe characters are removed from the product name, for example "IxtaVel|Trader"
+            // becomes "IxtaVelTrader".
             if (ConfigManager.PRODUCT_NAME.Contains("|"))
             {
                 txtProductName.Text = ConfigManager.PRODUCT_NAME.Replace("|", "");
@@ -85,7 +85,7 @@ namespace IxtaVel
 
             // SSO users whose expiry code is 109 are sent straight back to sign in, with the user
             // id and token Base64-encoded in the query string.
-            if (User.SSOEnabled && User.SessionExpiryCode == Convert.ToInt32("109"))
+            if (User.SSOEnabled && User.SessionExpiryCode == 109)
             {
                 bool ShowSSOLogin = User.IsLoginBySSOToken || ConfigManager.SSO_NORMAL_LOGIN_SHOW2FA_ONSESSIONEXPIRE;
                 if (ShowSSOLogin)

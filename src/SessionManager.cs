@@ -5,13 +5,12 @@ namespace IxtaVel
     public class SessionManager
     {
         /// <summary>
-        /// Only response code "109" counts as an expired session; any other code leaves the current
-        /// page in place. The code is compared as text, so its ToString form must read exactly
-        /// "109".
+        /// Only response code 109 counts as an expired session; any other code leaves the current
+        /// page in place.
         /// </summary>
         public static void ValidateSession(WebGenericResponse objResponse)
         {
-            if (objResponse.ResponseCode.ToString() == "109")
+            if (objResponse.ResponseCode == 109)
                 UINavigator.Navigate(new SessionExpire { FeedbackPhone = IxtaVel.Common.LogoutTextBoxObject.ContactNumber, FeedbackEmail = IxtaVel.Common.LogoutTextBoxObject.FeedbackEmail, WebSite = IxtaVel.Common.LogoutTextBoxObject.Website, ProductName = IxtaVel.Common.LogoutTextBoxObject.ProductName });
         }
 

@@ -49,7 +49,7 @@ namespace IxtaVel
             siteMapVm.HighlightOpen(menuId,true);
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void btnMenu_Click(object sender, RoutedEventArgs e)
         {
             Button btnMenu = sender as Button;
             // Buttons whose CommandParameter is not a SiteMapMenu are ignored. A sender that is

@@ -23,13 +23,13 @@ namespace IxtaVel
         /// </summary>
         private void GetSettingsList()
         {
-            List<string> lstList= new List<string>();
-            lstList.Add("General");
-            lstList.Add("Market Watch");
-            lstList.Add("Order");
-            lstList.Add("Pivot Point Parameter");
-            lstList.Add("Options/Derivative Chain");
-            lstSettings.ItemsSource = lstList;
+            List<string> lstSettingNames= new List<string>();
+            lstSettingNames.Add("General");
+            lstSettingNames.Add("Market Watch");
+            lstSettingNames.Add("Order");
+            lstSettingNames.Add("Pivot Point Parameter");
+            lstSettingNames.Add("Options/Derivative Chain");
+            lstSettings.ItemsSource = lstSettingNames;
             lstSettings.SelectedIndex = 0;
         }
         private void lstSettings_SelectionChanged(object sender, SelectionChangedEventArgs e)
