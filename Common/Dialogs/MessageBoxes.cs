@@ -22,14 +22,14 @@ public class MELBERENMessageBox : C1Window
 
     #region Show
 
-    public static void Show(string strMessage, string strCaption) { Show(strMessage, strCaption, C1MessageBoxButton.OK, (Action<MessageBoxResult>)null); }
+    public static void Show(string strMessage, string strCaption) { Show(strMessage, strCaption, C1MessageBoxButton.OK, null); }
 
     public static void Show(string strMessage, string strCaption, Action<MessageBoxResult> objCallback) { Show(strMessage, strCaption, C1MessageBoxButton.OK, objCallback); }
 
-    public static void Show(string strMessage, string strCaption, C1MessageBoxButton enmButtons) { Show(strMessage, strCaption, enmButtons, (Action<MessageBoxResult>)null); }
+    public static void Show(string strMessage, string strCaption, C1MessageBoxButton enmButtons) { Show(strMessage, strCaption, enmButtons, null); }
 
     /// <summary>Shows the message with the buttons (the icon is not drawn).</summary>
-    public static void Show(string strMessage, string strCaption, C1MessageBoxButton enmButtons, C1MessageBoxIcon enmIcon) { Show(strMessage, strCaption, enmButtons, (Action<MessageBoxResult>)null); }
+    public static void Show(string strMessage, string strCaption, C1MessageBoxButton enmButtons, C1MessageBoxIcon enmIcon) { Show(strMessage, strCaption, enmButtons, null); }
 
     /// <summary>Shows the message with the buttons; the callback gets the button clicked.</summary>
     public static void Show(string strMessage, string strCaption, C1MessageBoxButton enmButtons, Action<MessageBoxResult> objCallback)

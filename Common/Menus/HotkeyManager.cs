@@ -22,8 +22,8 @@ public static class HotkeyManager
     /// <summary>The hotkey text of a key press, e.g. (Control|Shift, L) gives "Ctrl+Shift+L".</summary>
     public static string ToHotkey(ModifierKeys enmModifiers, Key enmKey)
     {
-        string strKey = enmKey >= Key.D0 && enmKey <= Key.D9 ? ((int)(enmKey - Key.D0)).ToString()
-            : enmKey >= Key.NumPad0 && enmKey <= Key.NumPad9 ? ((int)(enmKey - Key.NumPad0)).ToString() : enmKey.ToString();
+        string strKey = enmKey >= Key.D0 && enmKey <= Key.D9 ? (enmKey - Key.D0).ToString()
+            : enmKey >= Key.NumPad0 && enmKey <= Key.NumPad9 ? (enmKey - Key.NumPad0).ToString() : enmKey.ToString();
         ModifierKeys[] arrKeys = { ModifierKeys.Control, ModifierKeys.Alt, ModifierKeys.Shift };
         return Compose(Modifiers.Where((m, i) => (enmModifiers & arrKeys[i]) != 0), strKey);
     }

@@ -222,7 +222,7 @@ public class HotkeyTemplate : BaseViewModel
         string strMenuKeys = chMode == 'I' ? ToMenuKeys(objTemplate.Value) : string.Empty;
         WCFClient objClient = new WCFClient();
         if (objHandler != null) objClient.HotkeyTemplateCompleted += objHandler;
-        objClient.HotkeyTemplateAsync(CommonMethods.Encrypt("5015=" + User.SITemplateId + "|4=" + User.OCToken + "|mode=" + chMode + "|397=" + User.UserCode + "|TemplateName=" + strName + "|MenuKeys=" + strMenuKeys), User.OCTransactionId);
+        objClient.HotkeyTemplateAsync(CommonMethods.Encrypt((int)RequestHeader.TemplateId + "=" + User.SITemplateId + "|4=" + User.OCToken + "|mode=" + chMode + "|" + (int)RequestHeader.UserCode + "=" + User.UserCode + "|TemplateName=" + strName + "|MenuKeys=" + strMenuKeys), User.OCTransactionId);
     }
 
     private void objClient_SaveCompleted(object sender, HotkeyTemplateCompletedEventArgs e)

@@ -93,7 +93,7 @@ public class GeneralPreferences : BaseViewModel
     /// <summary>The request of SaveUserPreferences: "67=user|396=group|Name=value|..." (bools 1/0, numbers invariant).</summary>
     public string ToRequest()
     {
-        return "67=" + User.UserId + "|396=" + User.GroupId + string.Concat(StoredNames.Select(n =>
+        return (int)RequestHeader.ClientId + "=" + User.UserId + "|" + (int)RequestHeader.GroupId + "=" + User.GroupId + string.Concat(StoredNames.Select(n =>
         {
             object objValue = Property(n).GetValue(this);
             return "|" + n + "=" + (objValue is bool ? ((bool)objValue ? "1" : "0") : Convert.ToString(objValue, CultureInfo.InvariantCulture));

@@ -81,7 +81,7 @@ public class UserSettings : BaseViewModel
     {
         WCFClient objClient = new WCFClient();
         objClient.CheckPasswordSettingsCompleted += new EventHandler<ServiceCompletedEventArgs>(objClient_CheckPasswordSettingsCompleted);
-        objClient.CheckPasswordSettingsAsync(CommonMethods.Encrypt("67=" + User.UserId + "|396=" + User.GroupId), User.OCToken, User.OCTransactionId);
+        objClient.CheckPasswordSettingsAsync(CommonMethods.Encrypt((int)RequestHeader.ClientId + "=" + User.UserId + "|" + (int)RequestHeader.GroupId + "=" + User.GroupId), User.OCToken, User.OCTransactionId);
     }
 
     private void objClient_CheckPasswordSettingsCompleted(object sender, ServiceCompletedEventArgs e)
@@ -120,7 +120,7 @@ public class UserSettings : BaseViewModel
     {
         WCFClient objClient = new WCFClient();
         objClient.SavePasswordSettingsCompleted += new EventHandler<ServiceCompletedEventArgs>(objClient_SavePasswordSettingsCompleted);
-        objClient.SavePasswordSettingsAsync(CommonMethods.Encrypt("67=" + User.UserId + "|396=" + User.GroupId + "|68=" + Password + "|SQ=" + SecretQuestionCode + "|SA=" + SecretAnswer.Trim()), User.OCToken, User.OCTransactionId);
+        objClient.SavePasswordSettingsAsync(CommonMethods.Encrypt((int)RequestHeader.ClientId + "=" + User.UserId + "|" + (int)RequestHeader.GroupId + "=" + User.GroupId + "|" + (int)RequestHeader.Password + "=" + Password + "|SQ=" + SecretQuestionCode + "|SA=" + SecretAnswer.Trim()), User.OCToken, User.OCTransactionId);
     }
 
     private void objClient_SavePasswordSettingsCompleted(object sender, ServiceCompletedEventArgs e)
