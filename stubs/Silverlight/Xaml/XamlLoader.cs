@@ -20,7 +20,7 @@ namespace System.Windows.Xaml
     public static class XamlLoader
     {
         const string XNs = "http://schemas.microsoft.com/winfx/2006/xaml";
-        const BindingFlags Stat = BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy;
+        const BindingFlags PublicStatic = BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy;
         static readonly object Skip = new object();
         static readonly string[] ContentGuesses = { "Content", "Child", "Children", "Items", "Inlines", "Setters", "KeyFrames", "States", "Storyboard", "GradientStops", "Text" };
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
@@ -43,7 +43,7 @@ namespace System.Windows.Xaml
             public Dictionary<object, Type> SetterTypes = new Dictionary<object, Type>();
         }
 
-        sealed class ME { public string Name; public List<KeyValuePair<string, object>> Args = new List<KeyValuePair<string, object>>(); }
+        sealed class ParsedMarkupExtension { public string Name; public List<KeyValuePair<string, object>> Args = new List<KeyValuePair<string, object>>(); }
 
         // Fills component from "/Assembly;component/path.xaml" (the resource's logical name is the path).
         public static void LoadComponent(object component, Uri uri)
@@ -141,7 +141,7 @@ namespace System.Windows.Xaml
         static Type MemberType(object obj, Type owner, string prop, Ctx ctx)
         {
             if (obj is Setter && owner == null && prop == "Value") return ctx.SetterTypes.TryGetValue(obj, out var st) ? st : null;
-            if (owner != null) return owner.GetMethod("Set" + prop, Stat)?.GetParameters().ElementAtOrDefault(1)?.ParameterType ?? DependencyProperty.FromName(owner, prop)?.PropertyType;
+            if (owner != null) return owner.GetMethod("Set" + prop, PublicStatic)?.GetParameters().ElementAtOrDefault(1)?.ParameterType ?? DependencyProperty.FromName(owner, prop)?.PropertyType;
             return Prop(obj.GetType(), prop)?.PropertyType ?? DependencyProperty.FromName(obj.GetType(), prop)?.PropertyType;
         }
 
@@ -162,7 +162,7 @@ namespace System.Windows.Xaml
         {
             if (!raw.StartsWith("{") || raw.StartsWith("{}")) return Conv(raw.StartsWith("{}") ? raw.Substring(2) : raw, type, e, ctx);
             int i = 0;
-            object r = Eval(ParseME(raw, ref i), e, ctx);
+            object r = Eval(ParseMarkupExtension(raw, ref i), e, ctx);
             if (r is BindingBase b && !(target is Setter) && !(type != null && typeof(BindingBase).IsAssignableFrom(type))) { Bind(target, owner, prop, b, ctx); return Skip; }
             return r is string s && type != null ? Conv(s, type, e, ctx) : r;
         }
@@ -171,7 +171,7 @@ namespace System.Windows.Xaml
         {
             if (owner != null)
             {
-                var set = owner.GetMethod("Set" + prop, Stat);
+                var set = owner.GetMethod("Set" + prop, PublicStatic);
                 if (set != null && set.GetParameters().Length == 2) { set.Invoke(null, new[] { obj, Fit(v, set.GetParameters()[1].ParameterType, e, ctx) }); return; }
             }
             else if (Prop(obj.GetType(), prop) is PropertyInfo p)
@@ -195,7 +195,7 @@ namespace System.Windows.Xaml
                 Type ot = ResolveType(XName.Get(c.Name.LocalName.Substring(0, dot), c.Name.NamespaceName), ctx);
                 if (ot != null && ot.IsInstanceOfType(obj) && Prop(ot, prop) != null) ot = null;
                 PropertyInfo p = ot == null ? Prop(obj.GetType(), prop) : null;
-                object cur = ot != null ? ot.GetMethod("Get" + prop, Stat)?.Invoke(null, new[] { obj }) : p?.GetGetMethod() != null ? p.GetValue(obj) : null;
+                object cur = ot != null ? ot.GetMethod("Get" + prop, PublicStatic)?.Invoke(null, new[] { obj }) : p?.GetGetMethod() != null ? p.GetValue(obj) : null;
                 var kids = c.Elements().ToList();
                 Type pt = p?.PropertyType ?? MemberType(obj, ot, prop, ctx);
                 bool single = kids.Count == 1 && pt != null && (p == null || p.GetSetMethod() != null) && ResolveType(kids[0].Name, ctx) is Type kt && pt.IsAssignableFrom(kt);
@@ -288,11 +288,11 @@ namespace System.Windows.Xaml
         }
 
         // "{Name a, K=v, K={Nested}}": positional arguments have a null key.
-        static ME ParseME(string s, ref int i)
+        static ParsedMarkupExtension ParseMarkupExtension(string s, ref int i)
         {
             int st = ++i;
             while (i < s.Length && !char.IsWhiteSpace(s[i]) && s[i] != '}' && s[i] != ',') i++;
-            var me = new ME { Name = s.Substring(st, i - st) };
+            var me = new ParsedMarkupExtension { Name = s.Substring(st, i - st) };
             while (i < s.Length && s[i] != '}')
             {
                 while (i < s.Length && (char.IsWhiteSpace(s[i]) || s[i] == ',')) i++;
@@ -309,7 +309,7 @@ namespace System.Windows.Xaml
         static object ReadArg(string s, ref int i, bool key)
         {
             while (i < s.Length && char.IsWhiteSpace(s[i])) i++;
-            if (i < s.Length && s[i] == '{') return ParseME(s, ref i);
+            if (i < s.Length && s[i] == '{') return ParseMarkupExtension(s, ref i);
             var sb = new StringBuilder();
             char q = i < s.Length && (s[i] == '\'' || s[i] == '"') ? s[i++] : '\0';
             for (int depth = 0; i < s.Length; i++)
@@ -325,11 +325,11 @@ namespace System.Windows.Xaml
             return q != '\0' ? sb.ToString() : sb.ToString().Trim();
         }
 
-        static object Eval(ME me, XElement e, Ctx ctx)
+        static object Eval(ParsedMarkupExtension me, XElement e, Ctx ctx)
         {
             string name = me.Name.Substring(me.Name.IndexOf(':') + 1);
             var a0 = me.Args.FirstOrDefault();
-            string first = (a0.Value is ME m0 ? Eval(m0, e, ctx) : a0.Value) as string;
+            string first = (a0.Value is ParsedMarkupExtension m0 ? Eval(m0, e, ctx) : a0.Value) as string;
             switch (name)
             {
                 case "Binding": return Make(new Binding(), me, "Path", e, ctx);
@@ -342,12 +342,12 @@ namespace System.Windows.Xaml
             throw new NotSupportedException("markup extension {" + me.Name + "}");
         }
 
-        static object Make(object o, ME me, string positional, XElement e, Ctx ctx)
+        static object Make(object o, ParsedMarkupExtension me, string positional, XElement e, Ctx ctx)
         {
             foreach (var kv in me.Args)
             {
                 var p = Prop(o.GetType(), kv.Key ?? positional) ?? throw new InvalidOperationException(o.GetType().Name + "." + kv.Key);
-                object v = kv.Value is ME m ? Eval(m, e, ctx) : kv.Value;
+                object v = kv.Value is ParsedMarkupExtension m ? Eval(m, e, ctx) : kv.Value;
                 p.SetValue(o, p.PropertyType == typeof(Type) && v is string ts ? TypeOf(ts, e, ctx) : Fit(v, p.PropertyType, e, ctx));
             }
             return o;
@@ -467,7 +467,7 @@ namespace System.Windows.Xaml
             object v = Binding.ConvertTo(s, u);
             if (v != null && u.IsInstanceOfType(v)) return v;
             s = s.Trim();
-            if (u.GetMethod("Parse", Stat | BindingFlags.NonPublic, null, new[] { typeof(string) }, null) is MethodInfo parse && u.IsAssignableFrom(parse.ReturnType)) return parse.Invoke(null, new object[] { s });
+            if (u.GetMethod("Parse", PublicStatic | BindingFlags.NonPublic, null, new[] { typeof(string) }, null) is MethodInfo parse && u.IsAssignableFrom(parse.ReturnType)) return parse.Invoke(null, new object[] { s });
             if (u.GetConstructor(new[] { typeof(string) }) is ConstructorInfo sc) return sc.Invoke(new object[] { s });
             var tc = TypeDescriptor.GetConverter(u);
             if (tc.CanConvertFrom(typeof(string))) return tc.ConvertFromInvariantString(s);
