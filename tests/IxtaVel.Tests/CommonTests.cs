@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IxtaVel.Tests
 {
-    /// <summary>Rules of IxtaVel.Common part 1 against the site: request and response parsing, ClientLogin validation and result codes, session code 109.</summary>
+    /// <summary>Rules of IxtaVel.Common against the site: request and response parsing, ClientLogin validation and result codes, session code 109.</summary>
     public class CommonTests : ShellTest
     {
         public CommonTests(Shell objShell) : base(objShell) { }
@@ -25,7 +25,6 @@ namespace IxtaVel.Tests
         public void ClientLogin_ChangePasswordValidationRefusesWithoutSending(string strOld, string strNew, string strConfirm, string strField, string strCode)
         {
             S.Ready();
-            string strToken = User.OCToken;
             bool bRaised = false;
             ClientLogin o = new ClientLogin { UserId = User.UserId, GroupId = User.GroupId, IsChangePwdPostLogin = true, IsChangePwdMandatory = true, Password = strOld, NewPassword = strNew, ConfirmPassword = strConfirm };
             o.evSendLoginRequest += () => bRaised = true;

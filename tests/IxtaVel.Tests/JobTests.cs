@@ -15,7 +15,7 @@ using Xunit;
 
 namespace IxtaVel.Tests
 {
-    /// <summary>One test per job of shared/JOBS.md, each driving the shell as the user would.</summary>
+    /// <summary>One test per job the shell offers, each driving the shell as the user would.</summary>
     public class JobTests : ShellTest
     {
         public JobTests(Shell objShell) : base(objShell) { }
